@@ -1,0 +1,13 @@
+using System.ComponentModel;
+using RalveZo.Glyph.Model.Converters;
+
+namespace RalveZo.Glyph.Model.Enums;
+
+[TypeConverter(typeof(EnumDescriptionTypeConverter))]
+public enum GlyphCopilotPage
+{
+    [Description("Explore")]
+    Explore,
+    [Description("Run Existing Tasks")]
+    RunExistingTasks,
+}

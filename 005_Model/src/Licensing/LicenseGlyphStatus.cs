@@ -1,0 +1,9 @@
+namespace RalveZo.Glyph.Model.Enums.Licensing
+{
+    public enum LicenseGlyphStatus
+    {
+        Trialing,
+        Active,
+        Expired
+    }
+}

@@ -1,0 +1,9 @@
+namespace RalveZo.Glyph.Model.Enums
+{
+    public enum ReportType
+    {
+        Success,
+        Notification,
+        Fail
+    }
+}

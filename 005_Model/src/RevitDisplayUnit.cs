@@ -1,0 +1,7 @@
+namespace RalveZo.Glyph.Model.Enums;
+
+public enum RevitDisplayUnit
+{
+    Imperial,
+    Metric,
+}

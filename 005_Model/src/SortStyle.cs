@@ -1,0 +1,3 @@
+namespace RalveZo.Glyph.Model.Enums;
+
+public enum SortStyle { Rows, Columns }

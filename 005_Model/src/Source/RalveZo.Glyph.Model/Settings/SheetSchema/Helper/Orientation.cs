@@ -1,0 +1,8 @@
+namespace RalveZo.Glyph.Model.Settings.SheetSchema.Helper
+{
+    public enum Orientation
+    {
+        Horizontal,
+        Vertical,
+    }
+}

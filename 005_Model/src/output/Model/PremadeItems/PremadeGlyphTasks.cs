@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System;
+using RalveZo.Glyph.Model.CommandSettings.AssemblySchedule;
+using RalveZo.Glyph.Model.CommandSettings.Dimensions;
+using RalveZo.Glyph.Model.CommandSettings.Tags;
+using RalveZo.Glyph.Model.CommandSettings.ViewReferenceSettings;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.LanguageConverter;
+using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Model.Models.Place;
+using RalveZo.Glyph.Model.Resources;
+using RalveZo.Glyph.Model.Selection;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
+using RalveZo.Glyph.Model.Settings.Naming_Scheme;
+using RalveZo.Glyph.Model.Settings.Revision;
+using RalveZo.Glyph.Model.CommandSettings.Place;
+using RalveZo.Glyph.Model.Converters;
+using RalveZo.Glyph.Model.Task;
+using RalveZo.Glyph.Model.CommandSettings.Sequencing;
+using RalveZo.Glyph.Model.CommandSettings.AssemblyViewSchedule;
+using RalveZo.Glyph.Model.CommandSettings.Sheets;
+
+namespace RalveZo.Glyph.Model.PremadeItems
+{    
+    public class GridDimensionsTask : GlyphTask
+    {
+        public GridDimensionsTask() : base(ItemAction.Dimension, TaskObject.View, TaskObject.Category)
+        {
+
+            #region Basic Task Property
+            Name = LanguageConverter.LanguageConverter.GridDimensions();
+            Description = $"Create Grid Dimensions{Environment.NewLine}{Environment.NewLine}Use the task settings to select the dimension placement and dimensions settings.";
+            IconPathBase64 = IconHelper.GetBase64IconBasedOnTask(ItemAction.Dimension, TaskObject.View);
+            ElementSelectionLists = new List<ElementSelectionList>
+            { new ElementSelectionList
+                {
+                    AllowCategoryChange = true,
+                    CategoryId = -2000220,
+                    CategoryName = "Grids",
+                    FilterSet = new GlyphFilterSet
+                    {
+                        Filters = new List<GlyphFilter>(),
+                        TrueForAll = false,
+                        Category = -2000220
+                    },
+                    IndexOrderList = "1",
+                    ElementSelectionOptionSelected = ElementSelectionOption.ExistingElements
+                }
+            };
+            var settings = new DimensionViewByCategorySettings();
+            var dimensionCategorySetting = new List<BaseDimensionCategorySetting>();
+            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(-2000220, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2));
+            gridDimensionCategorySetting.DimensionOptions = new List<DimensionOption>
+            {
+                DimensionOption.GridOverall,
+                DimensionOption.GridIndividual
+            };
+            dimensionCategorySetting.Add(gridDimensionCategorySetting);
+            settings.DimensionCategoryOrGroupSettings = dimensionCategorySetting;
+            Settings = settings;
+            TabHost = LanguageConverter.LanguageConverter.StructureString();
+            #endregion
+        }
+    }
+    
+    public class StructuralFoundationDimensionsTask : GlyphTask
+    {
+        public StructuralFoundationDimensionsTask() : base(ItemAction.Dimension, TaskObject.View, TaskObject.Category)
+        {
+
+            #region Basic Task Property
+            Name = LanguageConverter.LanguageConverter.StructuralFoundationDimensions();
+            Description = $"Create Structural Foundations Dimensions{Environment.NewLine}{Environment.NewLine}Use the task settings to select the dimension placement and dimensions settings.";
+            IconPathBase64 = IconHelper.GetBase64IconBasedOnTask(ItemAction.Dimension, TaskObject.View);
+            ElementSelectionLists = new List<ElementSelectionList>
+            { new ElementSelectionList
+                {
+                    AllowCategoryChange = true,
+                    CategoryId = EnumToIntConverter.StructuralFoundationCategoryEnum,
+                    CategoryName = "Structural Foundation",
+                    FilterSet = new GlyphFilterSet
+                    {
+                        Filters = new List<GlyphFilter>(),
+                        TrueForAll = false,
+                        Category = EnumToIntConverter.StructuralFoundationCategoryEnum
+                    },
+                    IndexOrderList = "1",
+                    ElementSelectionOptionSelected = ElementSelectionOption.ExistingElements
+                }
+            };
+            var settings = new DimensionViewByCategorySettings();
+            var dimensionCategorySetting = new List<BaseDimensionCategorySetting>();
+            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(EnumToIntConverter.StructuralFoundationCategoryEnum, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2));
+            dimensionCategorySetting.Add(gridDimensionCategorySetting);
+            settings.DimensionCategoryOrGroupSettings = dimensionCategorySetting;
+            Settings = settings;
+            TabHost = LanguageConverter.LanguageConverter.StructureString();
+            #endregion
+        }
+    }
+    
+    public class StructuralFramingDimensionsTask : GlyphTask
+    {
+        public StructuralFramingDimensionsTask() : base(ItemAction.Dimension, TaskObject.View, TaskObject.Category)
+        {
+
+            #region Basic Task Property
+            Name = LanguageConverter.LanguageConverter.StructuralFramingDimensions();
+            Description = $"Create Structural Framing Dimensions{Environment.NewLine}{Environment.NewLine}Use the task settings to select the dimension placement and dimensions settings.";
+            IconPathBase64 = IconHelper.GetBase64IconBasedOnTask(ItemAction.Dimension, TaskObject.View);
+            ElementSelectionLists = new List<ElementSelectionList>
+            { new ElementSelectionList
+                {
+                    AllowCategoryChange = true,
+                    CategoryId = -2001320,
+                    CategoryName = "Structural Framing",
+                    FilterSet = new GlyphFilterSet
+                    {
+                        Filters = new List<GlyphFilter>(),
+                        TrueForAll = false,
+                        Category = -2001320
+                    },
+                    IndexOrderList = "1",
+                    ElementSelectionOptionSelected = ElementSelectionOption.ExistingElements
+                }
+            };
+            var settings = new DimensionViewByCategorySettings();
+            var dimensionCategorySetting = new List<BaseDimensionCategorySetting>();
+            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(-2001320, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2));
+            dimensionCategorySetting.Add(gridDimensionCategorySetting);
+            settings.DimensionCategoryOrGroupSettings = dimensionCategorySetting;
+            Settings = settings;
+            TabHost = LanguageConverter.LanguageConverter.StructureString();
+            #endregion
+        }
+    }
+    
+    public class TagColumnsTask : GlyphTask
+    {
+        public TagColumnsTask() : base(ItemAction.Tag, TaskObject.View, TaskObject.Category)
+        {
+
+            #region Basic Task Property
+            Name = LanguageConverter.LanguageConverter.TagColumns();
+            Description = $"Tag all the elements in the views selected based on the tag categories selected.{Environment.NewLine}{Environment.NewLine}Use the task settings to adjust the placement of the tag and the tag settings.";
+            IconPathBase64 = IconHelper.GetBase64IconBasedOnTask(ItemAction.Tag, TaskObject.View);
+            ElementSelectionLists = new List<ElementSelectionList>
+            { new ElementSelectionList
+                {
+                    AllowCategoryChange = true,
+                    CategoryId = -2001330,
+                    CategoryName = "Structural Columns",
+                    FilterSet = new GlyphFilterSet
+                    {
+                        Filters = new List<GlyphFilter>(),
+                        TrueForAll = false,
+                        Category = -2001330
+                    },
+                    IndexOrderList = "1",
+                    ElementSelectionOptionSelected = ElementSelectionOption.ExistingElements
+                }
+            };
+
+            var settings = new TagCreationSettings();
+            TagCreationSetting tagMaterial = new TagCreationSetting(-2001330, null,true,true,
+                    UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2),
+                    UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 5),
+                    TagLeaderCondition.AttachedEnd, TagOrientation.Horizontal, false, TagElbowOrientationEnum.Horizontal, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2),
+                    TagGroupingStrategy.SingleIndividual, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 15));
+            settings.TagCategorySettings = new List<TagCreationSetting>()
+            {
+                tagMaterial
+            };
+            Settings = settings;
+
+            TabHost = LanguageConverter.LanguageConverter.StructureString();
+            #endregion
+        }
+    }
+}

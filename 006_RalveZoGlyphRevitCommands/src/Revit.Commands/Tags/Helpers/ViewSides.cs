@@ -1,0 +1,7 @@
+namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers;
+
+public enum ViewSides
+{
+    Left,
+    Right
+}

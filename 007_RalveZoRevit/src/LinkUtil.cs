@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+
+namespace RalveZo.Revit
+{
+    public static class LinkUtil
+    {
+        /// <summary>
+        /// Returns all external references from the linked Revit files
+        /// </summary>
+        public static IEnumerable<ExternalFileReference> GetExternalFileReferences(Document _document)
+        {
+            FilteredElementCollector collector = new FilteredElementCollector(_document);
+            IEnumerable<ExternalFileReference> references = collector.OfClass(typeof(RevitLinkType))
+                .Select(x =>
+                {
+                    return x.GetExternalFileReference();
+                });
+
+            return references;
+        }
+
+        public static IEnumerable<Document> GetLinkedDocuments(Document doc)
+        {
+            IEnumerable<ExternalFileReference> Files = LinkUtil.GetExternalFileReferences(doc);
+
+            IEnumerable<string> linkedFileNames = Files
+                .Select(x =>
+                            ModelPathUtils.ConvertModelPathToUserVisiblePath(x.GetAbsolutePath())
+                );
+
+            return doc.Application.Documents
+                .Cast<Document>()
+                .Where(d => linkedFileNames.Any(fileName => d.PathName.Equals(fileName))
+                );
+        }
+
+        public static Element GetElementFromLinkElement(Document doc, Reference selection)
+        {
+            return GetElementFromLinkElement(doc, selection.LinkedElementId, selection.ElementId);
+        }
+
+        public static Element GetElementFromLinkElement(Document doc, ElementId selection, ElementId linkInstanceElementId)
+        {
+            RevitLinkInstance selectedInstance = doc.GetElement(selection) as RevitLinkInstance;
+            Document linkDoc = selectedInstance.GetLinkDocument();
+
+            Element selectedElement = linkDoc.GetElement(linkInstanceElementId);
+            return selectedElement;
+        }
+
+        public static List<RevitLinkInstance> GetRvtLinkIntances(Document doc)
+        {
+            List<RevitLinkInstance> instances = new List<RevitLinkInstance>();
+
+            FilteredElementCollector collector = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_RvtLinks);
+            foreach (Element elem in collector)
+            {
+                if (elem is RevitLinkInstance)
+                {
+                    instances.Add((RevitLinkInstance)elem);
+                }
+            }
+
+            return instances;
+        }
+    }
+
+}

@@ -1,0 +1,14 @@
+using Autodesk.Revit.DB;
+
+namespace RalveZo.Revit.Elements
+{
+    public static class CategoryUtil
+    {
+        public static Category GetCategoryFromBuiltInCategoryEnum(Document doc, int bicEnum)
+        {
+            _ = System.Enum.TryParse(bicEnum.ToString(), out BuiltInCategory bInCatEnum);
+            Category cat = Category.GetCategory(doc, bInCatEnum);
+            return cat;
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+
+namespace RalveZo.Glyph.Analytics.Enum
+{
+    public enum EventName
+    {
+        ErrorGlyph,
+        RevitWarningError,
+        ErrorException,
+
+        open_ui,
+        analytics,
+        task_created,
+        bundle_created,
+        open_status_report,
+
+        open_copilot,
+        copilot_run,
+
+        create_views_level,
+        create_views_scopebox,
+        create_views_room,
+        create_views_category,
+        create_views_assembly,
+
+        create_legend_category,
+
+        create_sheets_level,
+        create_sheets_scopebox,
+        create_sheets_room,
+        create_sheets_category,
+        create_sheets_assembly,
+
+        Import_sheets_spreadsheet,
+
+        dimension_views_category,
+        dimension_sheets_category,
+
+        tag_views_category,
+        tag_sheets_category,
+
+        place_views_sheet
+    }
+
+
+
+
+    public enum EventProperty
+    {
+        // For Errors
+        details,
+
+        // For Tasks
+        task_inbundle,
+        task_filter_used,
+        task_selection_manual,
+        task_link_used,
+
+        // For Copilot
+        copilot_mode,
+        copilot_request,
+        taskrun,
+        copilot_error,
+        copilot_timer,
+
+        // For Views GLOBAL
+        view_type_floorplan,
+        view_type_rcp,
+        view_type_areaplan,
+        view_type_elevation,
+        view_type_section,
+        view_type_3dview,
+        view_type_schedule,
+        view_type_structuralplan,
+
+        // For Tags GLOBAL
+        category_usage,
+        collision_usage,
+
+        // For Dimensions GLOBAL
+        dimension_references,
+        dimension_mode,
+        dimension_wall_option,
+
+        // For.... CROSS/BOTH
+        layout_added,
+        layout_edited
+
+    }
+
+
+
+
+}

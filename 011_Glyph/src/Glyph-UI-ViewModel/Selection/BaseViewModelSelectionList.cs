@@ -1,0 +1,9 @@
+namespace RalveZo.Glyph.UI.ViewModel.Selection
+{
+    public class BaseViewModelSelectionList: BaseViewModel
+    {
+        public BaseViewModelSelectionList()
+        {
+        }
+    }
+}

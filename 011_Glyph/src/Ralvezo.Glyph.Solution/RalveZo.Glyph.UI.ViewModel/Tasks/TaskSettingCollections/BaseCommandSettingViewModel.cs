@@ -1,0 +1,17 @@
+using RalveZo.Glyph.Model.CommandSettings;
+using RalveZo.Glyph.Model.Tasks;
+using System.ComponentModel.DataAnnotations;
+
+namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections
+{
+    public abstract class BaseCommandSettingViewModel : BaseViewModel, ITaskSettingViewModelCollection
+    {
+        protected abstract IGlyphTaskSettings GetCommandSettings();
+
+        public IGlyphTaskSettings CommandSettings { get => GetCommandSettings(); }
+
+        protected BaseCommandSettingViewModel()
+        {
+        }
+    }
+}

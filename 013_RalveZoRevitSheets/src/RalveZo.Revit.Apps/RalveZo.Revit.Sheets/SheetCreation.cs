@@ -1,0 +1,52 @@
+using Autodesk.Revit.DB;
+using RalveZo.Revit.Geometry.Extensions;
+using RalveZo.Revit.Sheets.SheetPackElements;
+using System.Collections.Generic;
+
+namespace RalveZo.Revit.Sheets
+{
+    public static class SheetCreation
+    {
+        public static SheetTracker CreateNewSheetTracker(ViewSheet newSheet)
+        {
+            //Find the area inside the title block boundary, considering borders.
+            XYZ topLeftAreaCorner = CalcDrawingAreaTopLeftCorner(newSheet);
+            BoundingBoxUV drawingArea = SheetUtil.GetTitleblockDrawingArea(newSheet, out bool sucess);
+
+            double width = drawingArea.GetWidth();
+            double height = drawingArea.GetHeight();
+
+            SheetTracker newSheetTracker = new SheetTracker(newSheet, width, height, topLeftAreaCorner);
+            return newSheetTracker;
+        }
+
+        public static XYZ CalcDrawingAreaTopLeftCorner(ViewSheet sheet, double leftPadding, double topPadding)
+        {
+            XYZ pt1 = CalcDrawingAreaTopLeftCorner(sheet);
+
+            XYZ pt2 = new XYZ(leftPadding, -topPadding, 0);
+            XYZ pt3 = pt1 + pt2;
+            return pt3;
+        }
+
+        public static XYZ CalcDrawingAreaTopLeftCorner(ViewSheet sheet)
+        {
+            Document doc = sheet.Document;
+
+            List<Element> cornerpts = new List<Element>();
+            foreach (Element elem in new FilteredElementCollector(doc).OwnedByView(sheet.Id).OfClass(typeof(FamilyInstance)))
+            {
+                cornerpts.Add(elem);
+            }
+            ElementId placementPointElementId = cornerpts[0].Id;
+            Element placementPointEleme = doc.GetElement(placementPointElementId);
+            SheetUtil.GetTitleBlockBorderWidths(sheet, out _, out double topWidth, out double rightWidth, out _);
+            BoundingBoxXYZ bb = placementPointEleme.get_BoundingBox(sheet);
+
+            XYZ topLeftPointOfTitleblock = new XYZ(bb.Min.X, bb.Max.Y, 0);
+            XYZ pt2 = new XYZ(rightWidth, -topWidth, 0);
+            XYZ pt3 = topLeftPointOfTitleblock + pt2;
+            return pt3;
+        }
+    }
+}
