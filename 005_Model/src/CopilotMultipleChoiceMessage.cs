@@ -21,6 +21,11 @@ public enum CopilotMultipleChoiceMessage
     [Description("No, Don't Ask Me Again")]
     DontAskMeAgainOpenTask,
     [Description("No, Don't Ask Me Again")]
-    DontAskMeAgainSaveTask
-    
+    DontAskMeAgainSaveTask,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Cancel All Tasks")]
+    CancelAllTasks
+   
 }

@@ -10,4 +10,21 @@ public enum DimensionGroupingStrategy
     Composer,
     [Description("Combine Categories")]
     Combine,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Combine Duplicates")]
+    CombineDuplicates,
+    [Description("First Clean")]
+    FirstClean,
+    [Description("Smart")]
+    Smart,
+    [Description("Combine Categories")]
+    CombineCategories = Combine,
+    [Description("Combine Categories")]
+    CombineAll = Combine,
+    [Description("Combine Categories")]
+    Combination = Combine,
+    [Description("Compose Dimensions")]
+    ComposeSequentialDimensions = Composer
 }

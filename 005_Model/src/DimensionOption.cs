@@ -116,7 +116,73 @@ public enum DimensionOption
     FabricationHangerToDatumGrid,
     [Description("Plan - Wall To Datum Grid")]
     [ElementType(-2000011)]
-    WallToDatumGrid
+    WallToDatumGrid,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value and attributes (stored integers keep their meaning).
+    // New members have no ElementType: EnumHelper.GetDimensionOptions does not offer them for a category.
+    AddToExistingDim,
+    ByReferences,
+    DetailCutLength,
+    FullHeight,
+    LengthSegment,
+    LevelExtents,
+    LevelReferences,
+    LocationCurve,
+    NetHeight,
+    Opening,
+    OverallAbove,
+    OverallExtents,
+    OverallFarthest,
+    RoomSeparation,
+    ScheduleExtents,
+    Single,
+    SpacingChainCore,
+    SpacingChainRooms,
+    StackedDimensionBelow,
+    StackedDimensionLeft,
+    StackedWallPrimary,
+    TitleblockExtents,
+    TitleblockSizeWidthHeight,
+    ViewportExtents,
+    WallContinuous,
+    WallElevationOverall,
+    WallExterior,
+    WallProfile,
+    WallSectionOverall,
+    [Description("Overall")]
+    [ElementType(-2000240)]
+    LevelsOverall = LevelOverall,
+    [Description("Individual")]
+    [ElementType(-2000240)]
+    LevelsIndividual = LevelIndividual,
+    [Description("Plan - Overall Building")]
+    [ElementType(-2000011)]
+    WallExteriorBuildingLength = OverallBuildingDimension,
+    [Description("Plan - Overall Exterior Wall Length")]
+    [ElementType(-2000011)]
+    WallExteriorWallLength = OverallExteriorWallDimension,
+    [Description("Plan - Exterior Rough Openings")]
+    [ElementType(-2000011)]
+    WallRoughOpening = ExteriorRoughOpeningsDimensions,
+    [Description("Plan - Interior Walls")]
+    [ElementType(-2000011)]
+    WallInteriorEdges = InteriorDimensions,
+    [Description("Plan/Elevation: Cable Tray Length")]
+    [ElementType(-2008130)]
+    CableTrayLengthElevation = CableTraysLength,
+    [Description("Plan/Elevation: Pipe Length")]
+    [ElementType(-2008044)]
+    PipeMaxLengthElevation = PipesLength,
+    [Description("Plan/Elevation: Duct Length")]
+    [ElementType(-2008000)]
+    MechanicalDuctMaxLengthElevation = DuctsLength,
+    [Description("Plan - Wall To Datum Grid")]
+    [ElementType(-2000011)]
+    DatumGrids = WallToDatumGrid,
+    [Description("All Elements")]
+    [ElementType(-2001320)]
+    AllElement = AllElements
 }
 
 [TypeConverter(typeof(EnumDescriptionTypeConverter))]

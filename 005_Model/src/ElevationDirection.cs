@@ -9,5 +9,12 @@ public enum ElevationDirection
     [Description("Clockwise")]
     Clockwise,
     [Description("Counterclockwise")]
-    CounterClockwise
+    CounterClockwise,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Left")]
+    Left,
+    [Description("Clockwise")]
+    North_ClockWise = Clockwise
 }

@@ -9,5 +9,14 @@ public enum ElevationMarkerOption
     [Description(@"Single Elevation Marker")]
     SingleElevationMarker,
     [Description(@"Multiple Elevation Markers")]
-    MultipleElevationMarker
+    MultipleElevationMarker,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Pentagon Auto Rotate")]
+    PentagonAutoRotate,
+    [Description("Centered")]
+    Centered,
+    [Description("Centered Outside")]
+    CenteredOutside
 }

@@ -14,4 +14,10 @@ public enum LanguageType
     Brazilian_Portuguese,
     English_GB,
     Polish,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    EnglishUS = English_USA,
+    BrazilianPortuguese = Brazilian_Portuguese,
+    EnglishUK = English_GB
 }

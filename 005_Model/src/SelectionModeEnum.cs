@@ -9,5 +9,10 @@ public enum SelectionModeEnum
     [Description("By View")]
     ByView,
     [Description("By Line")]
-    ByLine
+    ByLine,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("By View")]
+    Manual = ByView
 }

@@ -9,5 +9,10 @@ public enum SheetPackItemSetting
     [Description("Multiple Element Groups per Sheet")]
     MultipleItemsPerSheet,
    [Description("One Element Group per Sheet")]
-    SingleItemPerSheet
+    SingleItemPerSheet,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Multiple Element Groups per Sheet")]
+    UseAllSheets = MultipleItemsPerSheet
 }

@@ -16,5 +16,17 @@ public enum StorageType
     ElementId,
     [Description("Bool")] 
     Bool,
-    Invalid
+    Invalid,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Integer")]
+    INTEGER = Integer,
+    [Description("Double")]
+    DOUBLE = Double,
+    [Description("String")]
+    STRING = String,
+    [Description("Element ID")]
+    ELEMENTID = ElementId,
+    NONE = Invalid
 }

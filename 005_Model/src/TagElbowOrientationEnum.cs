@@ -9,5 +9,12 @@ public enum TagElbowOrientationEnum
     [Description("Horizontal")]
     Horizontal,
     [Description("Vertical")]
-    Vertical
+    Vertical,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Default")]
+    Default,
+    [Description("Horizontal")]
+    RightLeft = Horizontal
 }

@@ -11,6 +11,15 @@ public enum TagGroupingStrategy
     [Description("Multi-Leader Grouping")]
     GroupByProximityMultiLeader,
     [Description("Single Tag per Group")]
-    GroupByProximitySingleTag
-    
+    GroupByProximitySingleTag,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Individual Tags")]
+    Individual = SingleIndividual,
+    [Description("Multi-Leader Grouping")]
+    MultiLeaderGrouped = GroupByProximityMultiLeader,
+    [Description("Single Tag per Group")]
+    SingleTagPerGroup = GroupByProximitySingleTag
+   
 }

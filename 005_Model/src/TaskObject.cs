@@ -21,5 +21,36 @@ public enum TaskObject
     Phase,
     Spreadsheet,
     Category,
-    Assembly
+    Assembly,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    Schedule,
+    [Description("View Template")]
+    Viewtemplate,
+    Viewport,
+    Base,
+    Plumbings,
+    Walls,
+    Rvt,
+    Remotes,
+    Set,
+    Grid,
+    Alignment,
+    Elevation,
+    [Description("Reflected Ceiling Plan")]
+    ReflectedCeilingPlan,
+    [Description("Create Sheets")]
+    CreateSheets,
+    [Description("Create Specific Sheet")]
+    CreateSpecificSheet,
+    Levels = Level,
+    Rooms = Room,
+    Views = View,
+    Sheets = Sheet,
+    Legends = Legend,
+    [Description("Scope Box")]
+    Scopes = ScopeBox,
+    Schedules = Schedule,
+    Elevations = Elevation
 }

@@ -9,5 +9,10 @@ public enum ViewSortingOption
     [Description("By Name - Ascending")]
     NameAscending,
     [Description("By Name - Descending")]
-    NameDescending
+    NameDescending,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("By Name - Descending")]
+    DESC = NameDescending
 }

@@ -23,5 +23,54 @@ public enum WallLocationReference
     [Description("Elevation: Mullion's Width")]
     ElevationMullionWidths,
     [Description("Elevation: Mullion's Centerline")]
-    ElevationCenterMullion
+    ElevationCenterMullion,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    [Description("Default")]
+    Default,
+    [Description("Finish")]
+    Finish,
+    [Description("Finish Facing")]
+    FinishFacing,
+    [Description("Core")]
+    Core,
+    [Description("Exterior")]
+    Exterior,
+    [Description("Interior")]
+    Interior,
+    [Description("Finish (Room)")]
+    FinishRoom,
+    [Description("Core (Room)")]
+    CoreRoom,
+    [Description("Curtain Grid Center")]
+    CurtainGridCenter,
+    [Description("Exterior Vertical Grid Center")]
+    ExteriorVerticalGridCenter,
+    [Description("Interior Vertical Grid Center")]
+    InteriorVerticalGridCenter,
+    [Description("Plan: Wall Center Line")]
+    CenterLine = PlanCenterline,
+    [Description("Plan: Wall Center Line")]
+    Centerline = PlanCenterline,
+    [Description("Plan: Core Center Line")]
+    WallCoreCenterLine = PlanCoreCenterline,
+    [Description("Plan: Core Center Line")]
+    CoreCenterline = PlanCoreCenterline,
+    [Description("Plan: Finish Face Exterior")]
+    FinishFaceExterior = PlanFinishFaceExterior,
+    [Description("Plan: Finish Face Interior")]
+    FinishFaceInterior = PlanFinishFaceInterior,
+    [Description("Plan: Core Exterior")]
+    WallCoreExterior = PlanCoreExterior,
+    [Description("Plan: Core Interior")]
+    WallCoreInterior = PlanCoreInterior,
+    [Description("Wall Section: Wall Height and Openings")]
+    StackedWallSectionLines = SectionHeightAndOpenings,
+    [Description("Elevation: Mullion's Width")]
+    MullionAndFramingWidth = ElevationMullionWidths,
+    [Description("Elevation: Mullion's Width")]
+    MullionWidth = ElevationMullionWidths,
+    [Description("Elevation: Mullion's Centerline")]
+    MullionAndFramingCenterLine = ElevationCenterMullion
 }

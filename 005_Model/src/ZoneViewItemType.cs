@@ -9,5 +9,15 @@ public enum ZoneViewItemType
     Views,
     Legend,
     Schedule,
-    None
+    None,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    All,
+    Filter,
+    Sheet,
+    View = Views,
+    Viewport = Views,
+    LegendView = Legend,
+    Null = None
 }

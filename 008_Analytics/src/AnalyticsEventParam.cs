@@ -9,6 +9,13 @@ namespace RalveZo.Glyph.Analytics
         SucceededWithErrors,
         Cancelled,
         Failed,
+
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value.
+        Info,
+        Error = Failed,
+        ERROR = Failed,
+        Exception = Failed
     }
 
     public class AnalyticsEventParam

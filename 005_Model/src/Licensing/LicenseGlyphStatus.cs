@@ -4,6 +4,10 @@ namespace RalveZo.Glyph.Model.Enums.Licensing
     {
         Trialing,
         Active,
-        Expired
+        Expired,
+
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+        Trial = Trialing
     }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Resources;
 using System.Reflection;
 
-namespace RalveZo.Glyph.Model
+namespace RalveZo.Common.Utils
 {
     public static class AssemblyUtil
     {

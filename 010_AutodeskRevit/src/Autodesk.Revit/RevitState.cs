@@ -20,6 +20,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using Window = System.Windows.Window;
+using Result = RalveZo.Licensing.DotNet.Result;
 
 namespace RalveZo.Glyph.Core.State
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Numerics;
 using System.Text;
 using Autodesk.Revit.DB;
 using ThirdParty.Revit;
@@ -13,6 +12,20 @@ namespace RalveZo.Revit.Geometry
     public static class CurveUtil
     {
         public const int resolution = 5;
+
+        /// <summary>
+        /// A normal of the plane the curve lies in: the arc's normal, or for a line the direction square to it
+        /// that is closest to up (a horizontal line lies in a horizontal plane).
+        /// </summary>
+        public static XYZ GetCurveNormal(Curve curve)
+        {
+            if (curve is Arc arc)
+                return arc.Normal;
+
+            XYZ direction = (curve.GetEndPoint(1) - curve.GetEndPoint(0)).Normalize();
+            XYZ normal = direction.CrossProduct(XYZ.BasisZ).CrossProduct(direction);
+            return normal.IsZeroLength() ? XYZ.BasisX : normal.Normalize();
+        }
         public static IList<XYZ> FindIntersectionsWithCurves(Curve c, Curve v)
         {
             IList<XYZ> intsecs = new List<XYZ>();

@@ -14,5 +14,10 @@ public enum AnchorPoint
     CenterRight = 5,
     BottomLeft = 6,
     BottomCenter = 7,
-    BottomRight = 8
+    BottomRight = 8,
+
+    // Members added for callers written against other versions of this enum.
+    // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+    LeftCenter = CenterLeft,
+    RightCenter = CenterRight
 }

@@ -20,3 +20,20 @@ namespace RalveZo.Glyph.Model.Commands
         }
     }
 }
+
+namespace RalveZo.Glyph.Model.Commands
+{
+    /// <summary>
+    /// A command that runs a Glyph task: it receives the task settings and the element units
+    /// (input unique ids) and returns the units with their output unique ids.
+    /// </summary>
+    public interface IGlyphExternalCommand
+    {
+        System.Collections.Generic.List<Models.GlyphElementUnit> Execute(CommandSettings.IGlyphTaskSettings taskSettings,
+            System.Collections.Generic.List<Models.GlyphElementUnit> glyphElementUnits, Action<int> updateProgressBar);
+
+        System.Collections.Generic.List<Models.GlyphElementUnit> Execute(CommandSettings.IGlyphTaskSettings taskSettings,
+            System.Collections.Generic.List<Models.GlyphElementUnit> glyphElementUnits, Models.GlyphGroupElementUnits groupElementUnits,
+            Action<int> updateProgressBar);
+    }
+}

@@ -72,8 +72,8 @@ namespace RalveZo.Revit.Application
             try
             {
                 Result res = Shutdown();
-                UiControlledApplication.ViewActivated -= OnViewActivated;
-                UiControlledApplication.ControlledApplication.DocumentClosing -= OnDocumentClosing;
+                UiApplication.ViewActivated -= OnViewActivated;
+                UiApplication.Application.DocumentClosing -= OnDocumentClosing;
                 return res;
             }
             catch (Exception excep)

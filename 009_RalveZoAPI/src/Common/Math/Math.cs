@@ -30,7 +30,7 @@ namespace RalveZo.Common.Math
             return new Tuple<int, double>((int)System.Math.Floor(inches / 12.0), inches % 12.0);
         }
 
-        public static bool IsAlmostEqual(double a, double b, double tolerance = 1E-06)
+        public static bool IsAlmostEqual(this double a, double b, double tolerance = 1E-06)
         {
             if (System.Math.Abs(a - b) < tolerance)
             { 
@@ -42,7 +42,7 @@ namespace RalveZo.Common.Math
             }
         }
 
-        public static bool IsAlmostZero(double x, double tolerance = 1E-06)
+        public static bool IsAlmostZero(this double x, double tolerance = 1E-06)
         {
             return IsAlmostEqual(x, 0, tolerance);
         }

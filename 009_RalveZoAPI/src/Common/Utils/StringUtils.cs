@@ -7,7 +7,7 @@ namespace RalveZo.Common.Utils
 {
     public static class StringUtil
     {
-        public static string IncrementAlphanumString(string stringToIncriment)
+        public static string IncrementAlphanumString(this string stringToIncriment)
         {
             // ---- Validation ----
             if (string.IsNullOrEmpty(stringToIncriment))

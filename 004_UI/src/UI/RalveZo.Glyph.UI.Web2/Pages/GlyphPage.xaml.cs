@@ -14,7 +14,6 @@ using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.JSON;
 using RalveZo.Glyph.Model.Selection;
-using RalveZo.Glyph.Model.Settings.Dimension;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.UI.ViewModel;

@@ -136,6 +136,61 @@ namespace RalveZo.Glyph.Model.Logger
         [Description("View Selection Changed in Sheet Group")]
         ViewSelectionChangedInSheetGroup,
 
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+                [Description("Error Message")]
+        ERMessage,
+
+        [Description("Filter Changed")]
+        FilterChanged,
+
+        [Description("Parameter Validated")]
+        ParameterObj_Validate,
+
+        [Description("Parameter Setter Input Options Refreshed")]
+        ParameterSetterVM_RefreshInputOptions,
+
+        [Description("Parameter Set Input Options Refreshed")]
+        ParameterSetVM_RefreshInputOptions,
+
+        [Description("Parameter Setter Deleted")]
+        ParameterSetter_Delete,
+
+        [Description("Task Was Added")]
+        Create = TaskCreated,
+
+        [Description("Task Was Duplicated")]
+        Duplicate = TaskDuplicated,
+
+        [Description("Bundle Was Created")]
+        Bundle = BundleCreated,
+
+        [Description("Tasks Were Exported")]
+        Export = TaskExport,
+
+        [Description("Task Was Removed from Bundle")]
+        BundleTaskRemoved = TaskRemovedFromBundle,
+
+        [Description("Task Was Duplicated Inside Bundle")]
+        BundleTaskDuplicated = TaskDuplicatedInsideBundle,
+
+        [Description("List Filter Added")]
+        FilterAdded = ListFilterAdded,
+
+        [Description("Sheet Pack Zone Setting Item Added")]
+        AddZonePackItem = SheetPackZoneSettingItemAdded,
+
+        [Description("Sheet Pack Zone Setting Item Deleted")]
+        DeleteZonePackItem = SheetPackZoneSettingItemDeleted,
+
+        [Description("Naming Parameter Added")]
+        Error_AddParameterNamingUnit = AddingNamingParameter,
+
+        [Description("Naming Parameter Deleted")]
+        Error_DeleteNamingUnit = DeletingNamingParameter,
+
+        [Description("Live Sync Running")]
+        RevitChanged = LiveSyncing
     }
 
     public enum ElementAction
@@ -249,8 +304,240 @@ namespace RalveZo.Glyph.Model.Logger
         Empty,
 
         [Description("Assembly View")]
-        AssemblyView
+        AssemblyView,
 
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+        [Description("Created")]
+        Create,
+
+        [Description("View Created")]
+        CreateView,
+
+        [Description("Property Set")]
+        SetProperty,
+
+        [Description("Invalid")]
+        Invalid,
+
+        [Description("Validated")]
+        Validate,
+
+        [Description("Alert")]
+        Alert,
+
+        [Description("Skipped")]
+        Skip,
+
+        [Description("Elements Selected by Category")]
+        SelectElementsByCategory,
+
+        [Description("Not Editable")]
+        Uneditable,
+
+        [Description("Leader Set")]
+        Leader,
+
+        [Description("Inserted")]
+        Insert,
+
+        [Description("Annotation Collision Exported")]
+        ExportAnnotationCollision,
+
+        [Description("Updated")]
+        Updated,
+
+        [Description("Moved")]
+        Moved,
+
+        [Description("Crop Box Height Changed")]
+        ChangeCropBoxHeight,
+
+        [Description("Read")]
+        Read,
+
+        [Description("Not Optimal")]
+        NotOptimal,
+
+        [Description("Linear Dimension Refined")]
+        LinearDimensionRefinery,
+
+        [Description("Assessed")]
+        Assessed,
+
+        [Description("Supplied")]
+        supplied,
+
+        [Description("Warning")]
+        Warned,
+
+        [Description("Task")]
+        TaskName,
+
+        [Description("Selected by Line")]
+        SelectByLine,
+
+        [Description("Replaced")]
+        Replaced,
+
+        [Description("Graphics Modified")]
+        ModifyGraphics,
+
+        [Description("Merged")]
+        Merge,
+
+        [Description("Location Read")]
+        GetLocation,
+
+        [Description("Schedule Finalized")]
+        FinalizingSchedule,
+
+        [Description("Executed")]
+        Execute,
+
+        [Description("Element Slope")]
+        ElementSlope,
+
+        [Description("Edited")]
+        Edit,
+
+        [Description("Element Created")]
+        CreateElement,
+
+        [Description("Data Created")]
+        CreateData,
+
+        [Description("Created")]
+        CREATE = Create,
+
+        [Description("Created")]
+        Created = Create,
+
+        [Description("Created")]
+        Creating = Create,
+
+        [Description("View Created")]
+        CREATE_VIEW = CreateView,
+
+        [Description("View Created")]
+        ViewCreated = CreateView,
+
+        [Description("View Created")]
+        CreatedView = CreateView,
+
+        [Description("View Created")]
+        CreatedViews = CreateView,
+
+        [Description("View Created")]
+        CreatedViewByRoom = CreateView,
+
+        [Description("Plan View Created")]
+        CreatePlan = CreatePlanView,
+
+        [Description("Plan View Created")]
+        PlanView = CreatePlanView,
+
+        [Description("RCP View Created")]
+        CreateRCP = CreateRCPView,
+
+        [Description("RCP View Created")]
+        CreateRcp = CreateRCPView,
+
+        [Description("RCP View Created")]
+        RCPView = CreateRCPView,
+
+        [Description("RCP View Created")]
+        CreatedCeilingPlanByRoom = CreateRCPView,
+
+        [Description("Elevation View Created")]
+        CreateElevation = CreateElevationView,
+
+        [Description("Elevation View Created")]
+        Elevations = CreateElevationView,
+
+        [Description("Section View Created")]
+        CreateSection = CreateSectionView,
+
+        [Description("3D View Created")]
+        Create3d = Create3DView,
+
+        [Description("3D View Created")]
+        Create3D = Create3DView,
+
+        [Description("3D View Created")]
+        ThreeDView = Create3DView,
+
+        [Description("Name Changed")]
+        Rename = NameChanged,
+
+        [Description("Crop Box Set")]
+        ApplyCropBox = SetCropBox,
+
+        [Description("Crop Box Set")]
+        CROP = SetCropBox,
+
+        [Description("Crop Box Set")]
+        CroppedView = SetCropBox,
+
+        [Description("View Template Applied")]
+        ChangeTemplate = ViewTemplateApplied,
+
+        [Description("View Template Applied")]
+        ApplyViewTemplate = ViewTemplateApplied,
+
+        [Description("View Template Applied")]
+        AppliedViewTemplate = ViewTemplateApplied,
+
+        [Description("View Template Applied")]
+        SetTemplate = ViewTemplateApplied,
+
+        [Description("Parameter Set")]
+        MODIFY_PARAMETERS = SetParameter,
+
+        [Description("Parameter Set")]
+        Parameter = SetParameter,
+
+        [Description("Views Sorted")]
+        Sorted = SortingViews,
+
+        [Description("Schedule Filter Set")]
+        SetFilters = SetScheduleFilter,
+
+        [Description("Schedule Created")]
+        RoomSchedules = ScheduleCreated,
+
+        [Description("Dimensions Created")]
+        CREATE_DIMENSIONS = DimensionsCreated,
+
+        [Description("Dimensions Created")]
+        Dimension = DimensionsCreated,
+
+        [Description("Dimensions Created")]
+        Dimission = DimensionsCreated,
+
+        [Description("Tags Created")]
+        TagElements = TagsCreated,
+
+        [Description("Walls and Family Instances Placed")]
+        PLACE = WallPlaced,
+
+        [Description("Empty")]
+        None = Empty,
+
+        [Description("Skipped")]
+        Skipped = Skip,
+
+        [Description("Updated")]
+        Update = Updated,
+
+        [Description("Updated")]
+        UpdateElement = Updated,
+
+        [Description("Updated")]
+        Modified = Updated,
+
+        [Description("Error")]
+        RevitException = Error
     }
 
     public enum Status
@@ -265,8 +552,63 @@ namespace RalveZo.Glyph.Model.Logger
         PartiallyCompleted,
 
         [Description("Failed")]
-        Failed
+        Failed,
 
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value (stored integers keep their meaning).
+        [Description("Warning")]
+        Warning,
+
+        [Description("Info")]
+        Info,
+
+        [Description("Nothing To Do")]
+        Neutral,
+
+        [Description("Other")]
+        Other,
+
+        [Description("Failed")]
+        Fail = Failed,
+
+        [Description("Failed")]
+        Failure = Failed,
+
+        [Description("Failed")]
+        failed = Failed,
+
+        [Description("Failed")]
+        Error = Failed,
+
+        [Description("Failed")]
+        Abort = Failed,
+
+        [Description("Failed")]
+        Default = Failed,
+
+        [Description("Success")]
+        Ok = Success,
+
+        [Description("Success")]
+        OK = Success,
+
+        [Description("Success")]
+        Passed = Success,
+
+        [Description("Success")]
+        Completed = Success,
+
+        [Description("Partially Completed")]
+        Incomplete = PartiallyCompleted,
+
+        [Description("Partially Completed")]
+        Unfinished = PartiallyCompleted,
+
+        [Description("Warning")]
+        Warn = Warning,
+
+        [Description("Info")]
+        Messaged = Info
     }
 
 

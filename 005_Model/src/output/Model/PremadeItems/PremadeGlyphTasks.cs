@@ -1,23 +1,15 @@
 using System.Collections.Generic;
 using System;
-using RalveZo.Glyph.Model.CommandSettings.AssemblySchedule;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.CommandSettings.Tags;
-using RalveZo.Glyph.Model.CommandSettings.ViewReferenceSettings;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Model.Models.Place;
 using RalveZo.Glyph.Model.Resources;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
-using RalveZo.Glyph.Model.Settings.Naming_Scheme;
-using RalveZo.Glyph.Model.Settings.Revision;
-using RalveZo.Glyph.Model.CommandSettings.Place;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Task;
-using RalveZo.Glyph.Model.CommandSettings.Sequencing;
-using RalveZo.Glyph.Model.CommandSettings.AssemblyViewSchedule;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 
 namespace RalveZo.Glyph.Model.PremadeItems
@@ -49,7 +41,7 @@ namespace RalveZo.Glyph.Model.PremadeItems
             };
             var settings = new DimensionViewByCategorySettings();
             var dimensionCategorySetting = new List<BaseDimensionCategorySetting>();
-            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(-2000220, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2));
+            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(-2000220, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2), null, false, true);
             gridDimensionCategorySetting.DimensionOptions = new List<DimensionOption>
             {
                 DimensionOption.GridOverall,
@@ -90,7 +82,7 @@ namespace RalveZo.Glyph.Model.PremadeItems
             };
             var settings = new DimensionViewByCategorySettings();
             var dimensionCategorySetting = new List<BaseDimensionCategorySetting>();
-            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(EnumToIntConverter.StructuralFoundationCategoryEnum, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2));
+            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(EnumToIntConverter.StructuralFoundationCategoryEnum, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2), null, false, true);
             dimensionCategorySetting.Add(gridDimensionCategorySetting);
             settings.DimensionCategoryOrGroupSettings = dimensionCategorySetting;
             Settings = settings;
@@ -126,7 +118,7 @@ namespace RalveZo.Glyph.Model.PremadeItems
             };
             var settings = new DimensionViewByCategorySettings();
             var dimensionCategorySetting = new List<BaseDimensionCategorySetting>();
-            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(-2001320, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2));
+            DimensionCategorySetting gridDimensionCategorySetting = new DimensionCategorySetting(-2001320, new List<int> { 1 }, DimStringTieCondition.ClosestGridEnd, UnitUtil.ConvertBackToDisplayUnitsBasedOnProjectUnits(GlyphState.Instance.RevitGlyphUnit, 2), null, false, true);
             dimensionCategorySetting.Add(gridDimensionCategorySetting);
             settings.DimensionCategoryOrGroupSettings = dimensionCategorySetting;
             Settings = settings;

@@ -39,7 +39,36 @@ namespace RalveZo.Glyph.Analytics.Enum
         tag_views_category,
         tag_sheets_category,
 
-        place_views_sheet
+        place_views_sheet,
+
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value.
+        EULA_UPDATE,
+        Warning,
+        Onboarding,
+        Glyph_ModelCheckerExport,
+        Glyph_VariableInserterChange,
+        SheetPackViewModelException,
+        DimensionFromViewToLevel,
+        DimensionFromViewToScopeBox,
+        DimensionFromViewToElement,
+        DimensionFromSheetAssemblyViewToAssembly,
+        DimensionFromSheetToLevel,
+        DimensionFromSheetToScopeBox,
+        DimensionFromSheetToElement,
+        Error = ErrorGlyph,
+        ErrorEvent = ErrorGlyph,
+        AppError = ErrorGlyph,
+        Exception = ErrorException,
+        DimensionFromViewToCategory = dimension_views_category,
+        DimensionViewByCategory = dimension_views_category,
+        DimensionFromSheetToCategory = dimension_sheets_category,
+        DimensionSheetByCategory = dimension_sheets_category,
+        PlaceElementsOnLegendsByCategory = create_legend_category,
+        ImportFromSpreadsheet = Import_sheets_spreadsheet,
+        TagFromViewToCategory = tag_views_category,
+        TagFromSheetToCategory = tag_sheets_category,
+        PlaceViewOnSheetByCategory = place_views_sheet
     }
 
 
@@ -84,8 +113,19 @@ namespace RalveZo.Glyph.Analytics.Enum
 
         // For.... CROSS/BOTH
         layout_added,
-        layout_edited
+        layout_edited,
 
+        // Members added for callers written against other versions of this enum.
+        // A second name for an existing meaning takes that member's value.
+        RevitCommandState,
+        TaskName,
+        ERROR = details,
+        Error = details,
+        ErrorMessage = details,
+        error_message = details,
+        Details = details,
+        Message = details,
+        Note = details
     }
 
 

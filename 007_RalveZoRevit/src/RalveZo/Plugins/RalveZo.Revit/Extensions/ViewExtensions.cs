@@ -3,6 +3,7 @@ using Autodesk.Revit.Exceptions;
 using RalveZo.Common.Utils;
 using RalveZo.Revit.Geometry.Extensions;
 using System.Collections.Generic;
+using ArgumentException = Autodesk.Revit.Exceptions.ArgumentException;
 
 namespace RalveZo.Revit.Extensions
 {

@@ -19,7 +19,7 @@ namespace RalveZo.Glyph.Model.Enums
         public static List<DimensionOption> GetDimensionOptions(int categoryId)
         {
             var result = new List<DimensionOption>();
-            foreach (DimensionOption option in Enum.GetValues(typeof(DimensionOption)).Cast<DimensionOption>().ToList())
+            foreach (DimensionOption option in Enum.GetValues(typeof(DimensionOption)).Cast<DimensionOption>().Distinct().ToList())
             {
                 var memberInfo = typeof(DimensionOption).GetMember(option.ToString()).FirstOrDefault();
                 var attributes = memberInfo?.GetCustomAttributes(typeof(ElementTypeAttribute), false).FirstOrDefault();

@@ -5,6 +5,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using RalveZo.Glyph.Model.ImportSheetsViewModels.Extensions;
 using RalveZo.Glyph.Model.Utilities;
+using RalveZo.Common.Utils;
 
 namespace RalveZo.Glyph.Model.ImportSheetsViewModels.IO;
 

@@ -1,0 +1,9 @@
+namespace RalveZo.Common.Math.SimulatedAnnealing.Core
+{
+    public enum AnnealingStatus
+    {
+        InProgress,
+        Complete,
+        Failed
+    }
+}

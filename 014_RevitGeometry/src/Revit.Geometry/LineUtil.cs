@@ -1,0 +1,39 @@
+using System;
+using Autodesk.Revit.DB;
+
+namespace RalveZo.Revit.Geometry
+{
+    public static class LineUtil
+    {
+        public static Line CreateLineFromStartDirectionAndLenght(XYZ start, XYZ direction, double length)
+        {
+            return Line.CreateBound(start, start + direction.Normalize() * length);
+        }
+
+        /// <summary>
+        /// When the two lines lie on one line and touch or overlap, gives the line that spans both and returns true.
+        /// </summary>
+        public static bool CompareLinesAndJoin(Line first, Line second, out Line joined)
+        {
+            joined = null;
+            XYZ direction = first.Direction;
+            bool collinear = direction.CrossProduct(second.Direction).GetLength() < 1e-6
+                             && direction.CrossProduct(second.GetEndPoint(0) - first.GetEndPoint(0)).GetLength() < 1e-6;
+            if (!collinear)
+                return false;
+
+            XYZ origin = first.GetEndPoint(0);
+            double a0 = 0, a1 = first.Length;
+            double b0 = (second.GetEndPoint(0) - origin).DotProduct(direction), b1 = (second.GetEndPoint(1) - origin).DotProduct(direction);
+            double bMin = Math.Min(b0, b1), bMax = Math.Max(b0, b1);
+            if (bMin > a1 + 1e-6 || bMax < a0 - 1e-6)
+                return false;
+
+            double start = Math.Min(a0, bMin), end = Math.Max(a1, bMax);
+            joined = Math.Abs(start - a0) < 1e-9 && Math.Abs(end - a1) < 1e-9
+                ? first
+                : Line.CreateBound(origin + direction * start, origin + direction * end);
+            return true;
+        }
+    }
+}

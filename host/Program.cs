@@ -1,0 +1,58 @@
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using RalveZo.Glyph.Core;
+
+namespace GlyphHost
+{
+    /// <summary>
+    /// Does Revit's part for the Glyph add-in: usage: GlyphHost.exe model.json [task-or-bundle.json ...]
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.WriteLine("usage: GlyphHost.exe <model.json> [task-or-bundle.json ...]");
+                return 2;
+            }
+
+            RevitSession session = new RevitSession();
+            string manifest = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Glyph.addin");
+            (IExternalApplication addIn, Result started) = session.LoadAddIn(manifest);
+            Console.WriteLine($"Add-in start: {started}");
+
+            foreach (RibbonPanel panel in session.Ribbon.AllPanels)
+                foreach (PushButton button in panel.GetItems().OfType<PushButton>())
+                    Console.WriteLine($"Ribbon button: {panel.Name} / {button.ItemText} ({(button.Visible ? "shown" : "hidden slot")}) -> {button.ClassName}");
+
+            foreach (UpdaterInfo updater in UpdaterRegistry.GetRegisteredUpdaterInfos())
+                Console.WriteLine($"Updater registered: {updater.UpdaterName} ({updater.AdditionalInformation})");
+
+            bool paneRegistered = UIApplication.IsDockablePaneRegistered(GlyphApplication.GlyphPaneId);
+            Console.WriteLine($"Dockable pane: {(paneRegistered ? "registered" : "not registered")} - {(addIn as GlyphApplication)?.PaneRegistration}");
+
+            UIDocument uidoc = session.UIApplication.OpenAndActivateDocument(args[0]);
+            Console.WriteLine($"Opened: {uidoc.Document.Title}, active view '{uidoc.ActiveView?.Name}'");
+
+            PushButton glyphButton = session.Ribbon.Buttons.First(b => b.ItemText == "Glyph");
+            Console.WriteLine("Click: Glyph");
+            Console.WriteLine($"Command result: {glyphButton.Click()}");
+
+            PrintDocument(uidoc.Document);
+            session.Shutdown();
+            return started == Result.Succeeded ? 0 : 1;
+        }
+
+        private static void PrintDocument(Document doc)
+        {
+            Console.WriteLine($"Document '{doc.Title}' now holds:");
+            foreach (View view in new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().Where(v => !v.IsTemplate && !(v is ViewSheet)))
+            {
+                string template = view.ViewTemplateId == ElementId.InvalidElementId ? "" : $", template '{doc.GetElement(view.ViewTemplateId).Name}'";
+                Console.WriteLine($"  view {view.Id}: {view.ViewType} '{view.Name}'{(view.GenLevel != null ? $" on {view.GenLevel.Name}" : "")}, scale 1:{view.Scale}{template}");
+            }
+        }
+    }
+}
