@@ -29,7 +29,6 @@ public enum TaskObject
     [Description("View Template")]
     Viewtemplate,
     Viewport,
-    Base,
     Plumbings,
     Walls,
     Rvt,
@@ -52,5 +51,6 @@ public enum TaskObject
     [Description("Scope Box")]
     Scopes = ScopeBox,
     Schedules = Schedule,
+    Base = Category,
     Elevations = Elevation
 }

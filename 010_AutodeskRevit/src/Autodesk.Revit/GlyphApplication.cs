@@ -32,7 +32,7 @@ namespace RalveZo.Glyph.Core
         public const string RibbonTabName = "Lumora";
         public const string RibbonPanelName = "Glyph";
 
-        public static readonly DockablePaneId GlyphPaneId = new DockablePaneId(GlyphDockablePane.PaneGuid);
+        public static readonly DockablePaneId GlyphPaneId = new DockablePaneId(new Guid("6f4a6a83-2b1c-4b5e-9d0b-5a7d2c1e9f31"));
 
         public override Assembly Assembly { get; protected set; } = typeof(GlyphApplication).Assembly;
 

@@ -54,6 +54,7 @@ namespace RalveZo.Glyph.Core.State
 		{
 			Field field = GlyphExtensibleStorageSchema.GetField(fieldName);
 			Entity entity = element.GetEntity(GlyphExtensibleStorageSchema);
+			if (!entity.IsValid()) return null;
 			return entity.Get<string>(field);
 		}
 

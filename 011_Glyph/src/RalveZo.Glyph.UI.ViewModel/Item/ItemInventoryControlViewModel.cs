@@ -21,7 +21,6 @@ using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Resources;
 using RalveZo.Glyph.Model.Selection;
-using RalveZo.Glyph.Model.Settings.Dimension;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Model.Task;
@@ -1188,7 +1187,7 @@ namespace RalveZo.Glyph.UI.ViewModel
                 var glyphBundleViewModels = ItemInventoryControlViewModel.Instance.CurrentGlyphItemViewModels.Where(vm => vm is GlyphBundleViewModel).Cast<GlyphBundleViewModel>().ToList();
                 var glyphTaskViewModels = glyphBundleViewModels.SelectMany(b => b.TaskViewModels).ToList();
 
-                glyphTaskViewModels.AddRange(glyphTaskViewModels.Where(vm => vm != null).Cast<GlyphTaskViewModel>().ToList());
+                glyphTaskViewModels.AddRange(ItemInventoryControlViewModel.Instance.CurrentGlyphItemViewModels.Where(vm => vm is GlyphTaskViewModel).Cast<GlyphTaskViewModel>().ToList());
 
                 foreach (var bundle in glyphBundleViewModels)
                 {

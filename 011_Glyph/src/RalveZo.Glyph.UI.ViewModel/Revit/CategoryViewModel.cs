@@ -12,7 +12,7 @@ namespace RalveZo.Glyph.UI.ViewModel
 
         public CategoryViewModel(string name, int elementId) : base("", elementId, null, name, false, null)
         {
-            if (elementId.Equals((int)Model.Enums.BuiltInCategory.OST_Walls))
+            if (elementId.Equals(Model.Converters.EnumToIntConverter.WallsCategoryEnum))
                 Name = LanguageConverter.WallString() + " / " + LanguageConverter.CurtainWallString();
             else
                 Name = name;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.CommandSettings.Tags;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Enums;
@@ -26,11 +27,11 @@ namespace RalveZo.Glyph.Model.PremadeItems
             Make(ItemAction.Create, TaskObject.View, TaskObject.Category, "Create Views by Category", new ViewCreationSettings(TaskObject.Category)),
             Make(ItemAction.Create, TaskObject.View, TaskObject.Assembly, "Create Views by Assembly", new ViewCreationSettings(TaskObject.Assembly)),
             Make(ItemAction.Create, TaskObject.Legend, TaskObject.Category, "Create Legends by Category", new LegendCreationSettings()),
-            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Level, "Create Sheets by Level", new SheetCreationSettings()),
-            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.ScopeBox, "Create Sheets by Scope Box", new SheetCreationSettings()),
-            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Room, "Create Sheets by Room", new SheetCreationSettings()),
-            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Category, "Create Sheets by Category", new SheetCreationSettings()),
-            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Assembly, "Create Sheets by Assembly", new SheetCreationSettings()),
+            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Level, "Create Sheets by Level", new SheetCreationSettings { SheetNaming = NamingScheme.MakeDefaultNaming(TaskObject.Sheet, "Sheet") }),
+            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.ScopeBox, "Create Sheets by Scope Box", new SheetCreationSettings { SheetNaming = NamingScheme.MakeDefaultNaming(TaskObject.Sheet, "Sheet") }),
+            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Room, "Create Sheets by Room", new SheetCreationSettings { SheetNaming = NamingScheme.MakeDefaultNaming(TaskObject.Sheet, "Sheet") }),
+            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Category, "Create Sheets by Category", new SheetCreationSettings { SheetNaming = NamingScheme.MakeDefaultNaming(TaskObject.Sheet, "Sheet") }),
+            Make(ItemAction.Create, TaskObject.Sheet, TaskObject.Assembly, "Create Sheets by Assembly", new SheetCreationSettings { SheetNaming = NamingScheme.MakeDefaultNaming(TaskObject.Sheet, "Sheet") }),
             Make(ItemAction.Import, TaskObject.Sheet, TaskObject.Spreadsheet, "Import Sheets from a Spreadsheet", new SheetImportSettings()),
             Make(ItemAction.Place, TaskObject.View, TaskObject.Sheet, "Place Views on Sheets", SheetPackSettings.CreateDefaultSheetPackSettings()),
             Make(ItemAction.Dimension, TaskObject.View, TaskObject.Category, "Dimension Views by Category", new DimensionViewByCategorySettings { DimensionCategoryOrGroupSettings = new List<BaseDimensionCategorySetting>() }),

@@ -1,13 +1,12 @@
-using RalveZo.Glyph.Model.Naming;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace RalveZo.Glyph.UI.ViewModel.Helpers
 {
-    public class Utils
+    public static class Utils
     {
-        public static string IncrementAlphanumString(string stringToIncriment)
+        public static string IncrementAlphanumString(this string stringToIncriment)
         {
             if(string.IsNullOrEmpty(stringToIncriment)) { return ""; }
             string numbersOnlyStart = "";

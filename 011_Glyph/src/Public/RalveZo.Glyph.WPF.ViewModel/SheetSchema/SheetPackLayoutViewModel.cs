@@ -7,7 +7,6 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.SheetSchema.Helper;
 using RalveZo.Glyph.Model.Utilities;
-using RalveZo.Glyph.UI.ViewModel.Cache;
 using RalveZo.Glyph.UI.ViewModel.Filters;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.SheetSchema.Zones;
@@ -17,7 +16,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using RalveZo.Glyph.UI.ViewModel.Helper;
 using System.ComponentModel;
 
 namespace RalveZo.Glyph.UI.ViewModel.SheetSchema
@@ -475,7 +473,7 @@ namespace RalveZo.Glyph.UI.ViewModel.SheetSchema
                 else
                     legendOrSchedule = RevitStateViewModel.Instance.Schedules.FirstOrDefault(x => x.UniqueId.Equals(sheetPackItemSet.scheduleOrLegendID));
 
-                FilterSetViewModel filterSet = new FilterSetViewModel(EnumToIntConverter.ViewCategoryEnum);
+                FilterSetViewModel filterSet = new FilterSetViewModel(EnumToIntConverter.ViewCategoryEnum, false);
                 filterSet.TrueForAll = sheetPackItemSet.filterSet.TrueForAll;
                 foreach (var g in sheetPackItemSet.filterSet.Filters)
                 {

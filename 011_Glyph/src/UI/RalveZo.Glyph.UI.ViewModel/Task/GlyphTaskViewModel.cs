@@ -11,7 +11,6 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Selection;
-using RalveZo.Glyph.Model.Sets;
 using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
@@ -229,7 +228,7 @@ namespace RalveZo.Glyph.UI.ViewModel
                 };
                 GlyphLogger.Log(log);
                 File.WriteAllText(Path.Combine(GetFolderPath(SpecialFolder.Desktop), "error_log.txt"), ex.ToString());
-                GlyphState.Instance.AppAnalytics.PostRevitAnalyticsEvent(EventName.Exception.ToString(), AnalyticsEventStatus.Failed, new List<AnalyticsEventParam> { new(EventProperty.Message.ToString(), AnalyticsHelper.TrimErrorAndGetLine("ec3f:" + ex.Message + ex.StackTrace)) }, neverSendAgain: true);
+                GlyphState.Instance.AppAnalytics.PostRevitAnalyticsEvent(EventName.Exception.ToString(), AnalyticsEventStatus.Failed, new List<AnalyticsEventParam> { new(EventProperty.Message.ToString(), AnalyticsHelper.TrimErrorAndGetLine("ec3f:" + ex.Message + ex.StackTrace)) });
             }
         }
 
@@ -269,7 +268,7 @@ namespace RalveZo.Glyph.UI.ViewModel
                 };
                 GlyphLogger.Log(log);
                 File.WriteAllText(Path.Combine(GetFolderPath(SpecialFolder.Desktop), "error_log.txt"), ex.ToString());
-                GlyphState.Instance.AppAnalytics.PostRevitAnalyticsEvent(EventName.Exception.ToString(), AnalyticsEventStatus.Failed, new List<AnalyticsEventParam> { new(EventProperty.Message.ToString(), AnalyticsHelper.TrimErrorAndGetLine("ec3f:" + ex.Message + ex.StackTrace)) }, neverSendAgain: true);
+                GlyphState.Instance.AppAnalytics.PostRevitAnalyticsEvent(EventName.Exception.ToString(), AnalyticsEventStatus.Failed, new List<AnalyticsEventParam> { new(EventProperty.Message.ToString(), AnalyticsHelper.TrimErrorAndGetLine("ec3f:" + ex.Message + ex.StackTrace)) });
             }
         }
 
@@ -493,7 +492,7 @@ namespace RalveZo.Glyph.UI.ViewModel
                                 EventProperty.Message.ToString(),
                                 AnalyticsHelper.TrimErrorAndGetLine(
                                     "9085:IndexOrderList is -1.Category "+categoryToUpdateTo.Name))
-                        }, neverSendAgain: true);
+                        });
                     DebugLogger.Log(
                         $"UpdateElementsForSelection Doesn't contain list - CATEGORY - {selectionList.Category.ElementId}");
                     DebugLogger.Log($"UpdateElementsForSelection Doesn't contain list");
@@ -589,7 +588,7 @@ namespace RalveZo.Glyph.UI.ViewModel
                                 EventProperty.Message.ToString(),
                                 AnalyticsHelper.TrimErrorAndGetLine(
                                     "9085:" + ex.Message + ex.StackTrace))
-                        }, neverSendAgain: true);
+                        });
             }
             
         }

@@ -6,13 +6,10 @@ using System.Linq;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Model.GraphQL;
-using RalveZo.Glyph.Model.GraphQL.UploadTitleblockDefinition;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Model.Logger;
 
 using RalveZo.Glyph.UI.ViewModel.Filters;
-using RalveZo.Glyph.UI.ViewModel.Persist;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
 

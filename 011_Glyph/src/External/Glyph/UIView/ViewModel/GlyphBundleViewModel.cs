@@ -12,7 +12,6 @@ using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.Selection;
-using RalveZo.Glyph.UI.ViewModel.TaskExecution;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Model.Annotations.Dimensions;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Utilities;

@@ -1,5 +1,4 @@
 using RalveZo.Glyph.Model.CommandSettings;
-using RalveZo.Glyph.Model.Tasks;
 using System.ComponentModel.DataAnnotations;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
-using RalveZo.Glyph.Model.ExternalCommandInvoke;
 using RalveZo.Glyph.Model.ImportSheetsViewModels.IO;
 using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Utilities;
@@ -188,7 +187,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
                     // Create the column -> parameter dictionaries.
                     foreach (var column in selectedWorksheetVM.Columns)
                     {
-                        if (column.Parameter.ParameterName == "<None>")
+                        if (column.Parameter == null || column.Parameter.ParameterName == "None")
                         {
                             continue;
                         }

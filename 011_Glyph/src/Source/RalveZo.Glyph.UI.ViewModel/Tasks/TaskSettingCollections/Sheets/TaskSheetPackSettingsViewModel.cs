@@ -5,7 +5,6 @@ using System.Linq;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Model.ExternalCommandInvoke;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.SheetSchema;

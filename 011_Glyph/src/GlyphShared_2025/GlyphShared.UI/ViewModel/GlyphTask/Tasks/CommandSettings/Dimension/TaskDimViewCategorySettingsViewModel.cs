@@ -10,8 +10,6 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.LanguageConverter;
-using RalveZo.Glyph.UI.ViewModel.Base;
-using RalveZo.Glyph.UI.ViewModel.ComboBoxSettings.DimensionSettings;
 using DimensionGroupingStrategy = RalveZo.Glyph.Model.Enums.DimensionGroupingStrategy;
 using RalveZo.Glyph.UI.ViewModel.Helpers;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
