@@ -1,7 +1,13 @@
 using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core;
+using RalveZo.Glyph.Model.JSON;
+using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.Model.Task;
 
 namespace GlyphHost
 {
@@ -40,18 +46,52 @@ namespace GlyphHost
             Console.WriteLine("Click: Glyph");
             Console.WriteLine($"Command result: {glyphButton.Click()}");
 
-            PrintDocument(uidoc.Document);
+            // Standing in for the web page: each file is the JSON the page sends with RunTask or RunTaskBundle.
+            HashSet<ElementId> before = new HashSet<ElementId>(new FilteredElementCollector(uidoc.Document).ToElementIds());
+            foreach (string file in args.Skip(1))
+            {
+                JObject json = JObject.Parse(File.ReadAllText(file));
+                JsonConverter[] converters = { new GlyphTaskSettingsJsonConverter(), new NamingUnitJsonConverter(), new BaseDimensionCategorySettingJsonConverter() };
+                if (json["Tasks"] is JArray)
+                {
+                    GlyphBundle bundle = JsonConvert.DeserializeObject<GlyphBundle>(json.ToString(), converters);
+                    Console.WriteLine($"Run bundle: {bundle.Name} ({bundle.Tasks.Count} tasks)");
+                    GlyphApplication.Connector.RunBundle(bundle);
+                }
+                else
+                {
+                    GlyphTask task = JsonConvert.DeserializeObject<GlyphTask>(json.ToString(), converters);
+                    Console.WriteLine($"Run task: {task.Name}");
+                    GlyphApplication.Connector.RunTask(task);
+                }
+
+                session.ProcessIdle();
+            }
+
+            PrintDocument(uidoc.Document, before);
+            PrintLogs();
             session.Shutdown();
             return started == Result.Succeeded ? 0 : 1;
         }
 
-        private static void PrintDocument(Document doc)
+        private static void PrintDocument(Document doc, HashSet<ElementId> before)
         {
             Console.WriteLine($"Document '{doc.Title}' now holds:");
             foreach (View view in new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().Where(v => !v.IsTemplate && !(v is ViewSheet)))
             {
                 string template = view.ViewTemplateId == ElementId.InvalidElementId ? "" : $", template '{doc.GetElement(view.ViewTemplateId).Name}'";
-                Console.WriteLine($"  view {view.Id}: {view.ViewType} '{view.Name}'{(view.GenLevel != null ? $" on {view.GenLevel.Name}" : "")}, scale 1:{view.Scale}{template}");
+                string isNew = before.Contains(view.Id) ? "" : "new ";
+                Console.WriteLine($"  {isNew}view {view.Id}: {view.ViewType} '{view.Name}'{(view.GenLevel != null ? $" on {view.GenLevel.Name}" : "")}, scale 1:{view.Scale}{template}");
+            }
+        }
+
+        private static void PrintLogs()
+        {
+            foreach (KeyValuePair<(string, DateTime), List<TaskLog>> run in GlyphLogger.TaskLogs)
+            {
+                Console.WriteLine($"Task log '{run.Key.Item1}' ({run.Key.Item2:HH:mm:ss}):");
+                foreach (TaskLog log in run.Value)
+                    Console.WriteLine($"  [{EnumUtil.GetDescription(log.Status)}] {log.TaskName}: {EnumUtil.GetDescription(log.ElementAction)} {log.ElementName} {log.ElementId} {log.Notes}".TrimEnd());
             }
         }
     }

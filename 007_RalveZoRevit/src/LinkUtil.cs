@@ -51,6 +51,35 @@ namespace RalveZo.Revit
             return selectedElement;
         }
 
+        /// <summary>
+        /// The link instances of the linked model with the given name (its link type's name or its title).
+        /// </summary>
+        public static List<RevitLinkInstance> GetLinkInstancesFromString(Document doc, string linkName)
+        {
+            string title = linkName.Replace(".rvt", "");
+            return GetRvtLinkIntances(doc)
+                .Where(i => doc.GetElement(i.GetTypeId())?.Name == linkName || i.GetLinkDocument()?.Title == title)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The link instance a "Title@LinkInstanceId" key names: the instance with that id whose linked model has
+        /// that title; null when there is none.
+        /// </summary>
+        public static RevitLinkInstance GetLinkInstanceFromString(Document doc, string titleAndLinkId)
+        {
+            if (string.IsNullOrEmpty(titleAndLinkId))
+                return null;
+
+            int at = titleAndLinkId.LastIndexOf('@');
+            if (at < 0 || !long.TryParse(titleAndLinkId.Substring(at + 1), out long id))
+                return null;
+
+            string title = titleAndLinkId.Substring(0, at).Replace(".rvt", "");
+            RevitLinkInstance instance = doc.GetElement(new ElementId(id)) as RevitLinkInstance;
+            return instance != null && instance.GetLinkDocument()?.Title == title ? instance : null;
+        }
+
         public static List<RevitLinkInstance> GetRvtLinkIntances(Document doc)
         {
             List<RevitLinkInstance> instances = new List<RevitLinkInstance>();

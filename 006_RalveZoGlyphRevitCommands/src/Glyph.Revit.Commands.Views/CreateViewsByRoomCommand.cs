@@ -1,28 +1,16 @@
 using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using RalveZo.Glyph.Analytics;
-using RalveZo.Glyph.Core.Functions;
-using RalveZo.Glyph.Model.DataModels.Rooms;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Settings;
-using RalveZo.Glyph.Model.Settings.Base;
-using RalveZo.Glyph.Model.Settings.Elevation;
-using RalveZo.Glyph.Model.Settings.Filter;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
-using RalveZo.Glyph.Model.Settings.Rooms;
-using RalveZo.Glyph.Model.Settings.ViewCropBox;
-using RalveZo.Glyph.Model.Settings.Viewport;
-using RalveZo.Glyph.Model.Settings.Views;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
-using RalveZo.Glyph.Revit.Commands.Dimensions.Models;
-using RalveZo.Glyph.Revit.Commands.ViewCropBoxes;
 using RalveZo.Glyph.Revit.Core.Commands;
-using RalveZo.Glyph.Revit.Core.Contracts;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
-using RalveZo.Revit.Sheets;
 using System.Windows.Forms;
 using View = Autodesk.Revit.DB.View;
 
@@ -142,7 +130,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
             return elevationViews;
         }
 
-        public static void AdjustViewAnnotationCrop(View view, double offset)
+        public static void AdjustViewAnnotationCrop(View view, double offset = 0)
         {
             ViewCropRegionShapeManager? regionShapeManager = view.GetCropRegionShapeManager();
             if (regionShapeManager == null

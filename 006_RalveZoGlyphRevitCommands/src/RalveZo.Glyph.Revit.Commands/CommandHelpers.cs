@@ -12,15 +12,17 @@ using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
 using RalveZo.Revit.Parameters;
+using RalveZo.Revit;
 
 using System.Numerics;
 using System.Text;
 using RalveZo.Glyph.Revit.Commands.Tags.Helpers;
 using Vector3 = System.Numerics.Vector3;
+using Plane = Autodesk.Revit.DB.Plane;
 
 namespace RalveZo.Glyph.Revit.Commands;
 
-public class CommandHelpers
+public static class CommandHelpers
 {
     #region naming
     
@@ -225,7 +227,7 @@ public class CommandHelpers
         return room.Level;
     }
     
-    public static XYZ TransformPointToCurrentDocumentCoordinates(XYZ point, Document document, string linkedNameAndId)
+    public static XYZ TransformPointToCurrentDocumentCoordinates(this XYZ point, Document document, string linkedNameAndId)
     {
         var revitLinkInstance = LinkUtil.GetLinkInstanceFromString(document, linkedNameAndId);
         if (revitLinkInstance == null)

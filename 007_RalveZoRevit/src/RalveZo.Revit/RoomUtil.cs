@@ -41,7 +41,7 @@ public static class RoomUtil
         }
         return null;
     }
-    public static CurveLoop GetRoomOuterBoundary(Room r, double roomCropRegionOffset = 0)
+    public static CurveLoop GetRoomOuterBoundary(this Room r, double roomCropRegionOffset = 0)
     {
         SpatialElementBoundaryOptions sb = new()
         {

@@ -8,6 +8,7 @@ using Autodesk.Revit.UI.Events;
 using Newtonsoft.Json;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Core.Commands;
+using RalveZo.Glyph.Core.Connector;
 using RalveZo.Glyph.Core.RibbonManagement;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model;
@@ -46,6 +47,11 @@ namespace RalveZo.Glyph.Core
         /// </summary>
         public string PaneRegistration { get; private set; } = "";
 
+        /// <summary>
+        /// Revit's side of the Glyph page, which the page hands every request.
+        /// </summary>
+        public static IRevitBlazorConnector Connector { get; private set; }
+
         protected override Result Startup()
         {
             RevitState.UiApplication = UiApplication;
@@ -68,6 +74,7 @@ namespace RalveZo.Glyph.Core
             UiControlledApplication.ControlledApplication.DocumentChanged += RevitState.ApplicationOnDocumentChanged;
 
             CreateRibbon();
+            Connector = new RevitBlazorConnector();
 
             try
             {
@@ -114,7 +121,7 @@ namespace RalveZo.Glyph.Core
         /// </summary>
         private void RegisterGlyphPane()
         {
-            RegisterDockablePane(GlyphPaneId, "Glyph", new GlyphDockablePane(RevitState.GlyphItemList, null));
+            RegisterDockablePane(GlyphPaneId, "Glyph", new GlyphDockablePane(RevitState.GlyphItemList, Connector));
         }
 
         protected override void ViewActivated(UIApplication uiapp, ViewActivatedEventArgs e)

@@ -5,7 +5,6 @@ using RalveZo.Common.Math;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
-using RalveZo.Revit.Rooms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -38,7 +38,7 @@ namespace RalveZo.Revit.Geometry
             return finalOutline;
         }
 
-        public static XYZ GetBoundingBoxCenter(BoundingBoxXYZ bb)
+        public static XYZ GetBoundingBoxCenter(this BoundingBoxXYZ bb)
         {
             double halfLength = bb.GetWidth() / 2f;
             double halfWidth = bb.GetHeight() / 2f;

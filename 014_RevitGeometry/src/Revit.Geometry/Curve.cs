@@ -140,7 +140,7 @@ namespace RalveZo.Revit.Geometry
             return newCurveList;
         }
 
-        public static CurveLoop OrderCurvesIntoContinuousCurveLoop(IList<Curve> crvs)
+        public static CurveLoop OrderCurvesIntoContinuousCurveLoop(this IList<Curve> crvs)
         {
             // create a queue and add all the remaining curves
             Queue<Curve> crvsQueue = new Queue<Curve>(crvs);
@@ -194,7 +194,7 @@ namespace RalveZo.Revit.Geometry
         }
 
 
-        public static CurveLoop JoinAdjacentLinesInCurves(IList<Curve> allCurves)
+        public static CurveLoop JoinAdjacentLinesInCurves(this IList<Curve> allCurves)
         {
             // now see if there are any parallel lines to one another in order to longshot the lines
             IList<Curve> longCrvs = new List<Curve>();

@@ -35,5 +35,41 @@ namespace RalveZo.Revit.Geometry
                 : Line.CreateBound(origin + direction * start, origin + direction * end);
             return true;
         }
-    }
+    
+        /// <summary>
+        /// Whether the bound line reaches the plane: its end points lie on the plane or on its two sides.
+        /// A missing line, or one parallel to the plane and off it, does not.
+        /// </summary>
+        public static bool DoPlaneAndLineIntersect(this Plane plane, Line line)
+        {
+            if (plane == null || line == null)
+                return false;
+
+            double d0 = (line.GetEndPoint(0) - plane.Origin).DotProduct(plane.Normal);
+            double d1 = (line.GetEndPoint(1) - plane.Origin).DotProduct(plane.Normal);
+            if (Math.Abs(d0) < 1e-9 || Math.Abs(d1) < 1e-9)
+                return true;
+            return d0 * d1 < 0;
+        }
+
+        /// <summary>
+        /// The point where the line (extended beyond its ends if needed) meets the plane; the parameter is set to
+        /// the point's normalized position along the line (0 at its start, 1 at its end). Null when the line is
+        /// parallel to the plane.
+        /// </summary>
+        public static XYZ PlaneAndLineIntersection(this Plane plane, Line line, ref double parameter)
+        {
+            if (plane == null || line == null)
+                return null;
+
+            XYZ start = line.GetEndPoint(0), end = line.GetEndPoint(1);
+            double d0 = (start - plane.Origin).DotProduct(plane.Normal);
+            double d1 = (end - plane.Origin).DotProduct(plane.Normal);
+            if (Math.Abs(d0 - d1) < 1e-12)
+                return null;
+
+            parameter = d0 / (d0 - d1);
+            return start + (end - start) * parameter;
+        }
+}
 }

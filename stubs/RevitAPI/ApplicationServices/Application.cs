@@ -6,7 +6,7 @@ using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-    public class Application
+    public partial class Application
     {
         private readonly List<Document> documents = new List<Document>();
 
@@ -46,7 +46,7 @@ namespace Autodesk.Revit.ApplicationServices
     }
 
     /// <summary>The application as an add-in's OnStartup sees it.</summary>
-    public class ControlledApplication
+    public partial class ControlledApplication
     {
         private readonly Application application;
 
@@ -77,7 +77,7 @@ namespace Autodesk.Revit.ApplicationServices
 
     public enum LanguageType { Unknown = -1, English_USA = 0, German, Spanish, French, Italian, Dutch, Chinese_Simplified, Chinese_Traditional, Japanese, Korean, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB }
 
-    public class DocumentSet : IEnumerable<Document>
+    public partial class DocumentSet : IEnumerable<Document>
     {
         private readonly List<Document> items;
         internal DocumentSet(IEnumerable<Document> documents) => items = documents.ToList();

@@ -2,7 +2,7 @@
 // display feature of Revit's renderer. Plain stand-in: it keeps what is registered and painted, and draws nothing.
 namespace Autodesk.Revit.DB.Analysis
 {
-    public class AnalysisResultSchema
+    public partial class AnalysisResultSchema
     {
         public AnalysisResultSchema(string name, string description)
         {
@@ -13,25 +13,25 @@ namespace Autodesk.Revit.DB.Analysis
         public string Description { get; }
     }
 
-    public class ValueAtPoint
+    public partial class ValueAtPoint
     {
         public ValueAtPoint(IList<double> values) => Values = values.ToList();
         public IList<double> Values { get; }
     }
 
-    public class FieldValues
+    public partial class FieldValues
     {
         public FieldValues(IList<ValueAtPoint> values) => Values = values.ToList();
         public IList<ValueAtPoint> Values { get; }
     }
 
-    public class FieldDomainPointsByUV
+    public partial class FieldDomainPointsByUV
     {
         public FieldDomainPointsByUV(IList<UV> points) => Points = points.ToList();
         public IList<UV> Points { get; }
     }
 
-    public class SpatialFieldManager : Element
+    public partial class SpatialFieldManager : Element
     {
         private readonly List<AnalysisResultSchema> results = new List<AnalysisResultSchema>();
         private readonly Dictionary<int, (FieldDomainPointsByUV Points, FieldValues Values, int Result)> primitives = new Dictionary<int, (FieldDomainPointsByUV, FieldValues, int)>();
@@ -54,24 +54,24 @@ namespace Autodesk.Revit.DB.Analysis
         public void Clear() => primitives.Clear();
     }
 
-    public class AnalysisDisplayColoredSurfaceSettings
+    public partial class AnalysisDisplayColoredSurfaceSettings
     {
         public bool ShowGridLines { get; set; }
         public bool ShowContourLines { get; set; }
     }
 
-    public class AnalysisDisplayColorSettings
+    public partial class AnalysisDisplayColorSettings
     {
         public Color MinColor { get; set; } = new Color(0, 0, 255);
         public Color MaxColor { get; set; } = new Color(255, 0, 0);
     }
 
-    public class AnalysisDisplayLegendSettings
+    public partial class AnalysisDisplayLegendSettings
     {
         public bool ShowLegend { get; set; } = true;
     }
 
-    public class AnalysisDisplayStyle : Element
+    public partial class AnalysisDisplayStyle : Element
     {
         public static AnalysisDisplayStyle CreateAnalysisDisplayStyle(Document document, string name, AnalysisDisplayColoredSurfaceSettings surfaceSettings,
             AnalysisDisplayColorSettings colorSettings, AnalysisDisplayLegendSettings legendSettings)

@@ -10,7 +10,7 @@ namespace Autodesk.Revit.DB
 
     public enum LeaderEndCondition { Attached, Free }
 
-    public class LinkElementId
+    public partial class LinkElementId
     {
         public LinkElementId(ElementId hostElementId) => HostElementId = hostElementId;
         public LinkElementId(ElementId linkInstanceId, ElementId linkedElementId)
@@ -90,7 +90,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class View3D : View
+    public partial class View3D : View
     {
         internal BoundingBoxXYZ sectionBox;
         internal bool isSectionBoxActive;
@@ -118,11 +118,12 @@ namespace Autodesk.Revit.DB
             document.RequireTransaction();
             View3D view = document.Add(new View3D { viewType = ViewType.ThreeD, typeId = viewFamilyTypeId, viewDirection = new XYZ(-1, 1, 1).Normalize(), upDirection = new XYZ(1, -1, 2).Normalize() }, BuiltInCategory.OST_Views);
             view.SetNameInternal(ViewNames.Unique(document, ViewType.ThreeD, "{3D}"));
+            view.EnsureCropRegionElement();
             return view;
         }
     }
 
-    public class ViewSection : View
+    public partial class ViewSection : View
     {
         public static ViewSection CreateSection(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox)
         {
@@ -136,17 +137,18 @@ namespace Autodesk.Revit.DB
                 viewType = type.ViewFamily == ViewFamily.Detail ? ViewType.Detail : ViewType.Section,
                 typeId = type.Id,
                 origin = t.Origin,
-                viewDirection = -t.BasisZ,
+                viewDirection = t.BasisZ,
                 upDirection = t.BasisY,
                 cropBox = sectionBox.Copy(),
                 cropBoxActive = true,
             }, BuiltInCategory.OST_Views);
             view.SetNameInternal(ViewNames.Unique(document, view.viewType, "Section 1"));
+            view.EnsureCropRegionElement();
             return view;
         }
     }
 
-    public class ViewDrafting : View
+    public partial class ViewDrafting : View
     {
         public static ViewDrafting Create(Document document, ElementId viewFamilyTypeId)
         {
@@ -157,7 +159,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ViewSheet : View
+    public partial class ViewSheet : View
     {
         internal string sheetNumber = "";
 
@@ -218,7 +220,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Viewport : Element
+    public partial class Viewport : Element
     {
         internal ElementId sheetId = ElementId.InvalidElementId;
         internal ElementId viewId = ElementId.InvalidElementId;
@@ -292,13 +294,13 @@ namespace Autodesk.Revit.DB
 
     public enum ViewportRotation { None, Clockwise, Counterclockwise }
 
-    public class Sketch : Element
+    public partial class Sketch : Element
     {
         public CurveArrArray Profile { get; } = new CurveArrArray();
         public SketchPlane SketchPlane { get; internal set; }
     }
 
-    public class ModelCurveArray : IEnumerable<ModelCurve>
+    public partial class ModelCurveArray : IEnumerable<ModelCurve>
     {
         private readonly List<ModelCurve> items = new List<ModelCurve>();
         public int Size => items.Count;
@@ -309,7 +311,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class MullionType : FamilySymbol { }
+    public partial class MullionType : FamilySymbol { }
 
     public partial class Mullion : FamilyInstance
     {
@@ -317,7 +319,7 @@ namespace Autodesk.Revit.DB
         public Curve LocationCurve => (location as LocationCurve)?.Curve;
     }
 
-    public class Panel : FamilyInstance
+    public partial class Panel : FamilyInstance
     {
         public ElementId FindHostPanel() => hostId;
     }
@@ -334,7 +336,7 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetVGridLineIds() => new List<ElementId>();
     }
 
-    public class ExternalFileReference
+    public partial class ExternalFileReference
     {
         private readonly ModelPath path;
         internal ExternalFileReference(ModelPath path) => this.path = path;
@@ -342,19 +344,19 @@ namespace Autodesk.Revit.DB
         public ModelPath GetPath() => path;
     }
 
-    public class ModelPath
+    public partial class ModelPath
     {
         internal ModelPath(string path) => Path = path;
         internal string Path { get; }
         public bool Empty => string.IsNullOrEmpty(Path);
     }
 
-    public class FilePath : ModelPath
+    public partial class FilePath : ModelPath
     {
         public FilePath(string path) : base(path) { }
     }
 
-    public static class ModelPathUtils
+    public static partial class ModelPathUtils
     {
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.Path;
         public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
@@ -368,7 +370,7 @@ namespace Autodesk.Revit.DB
 
     public enum FindReferenceTarget { Element, Mesh, Edge, Curve, Face, All }
 
-    public class ReferenceWithContext
+    public partial class ReferenceWithContext
     {
         private readonly Reference reference;
         internal ReferenceWithContext(Reference reference, double proximity)
@@ -382,7 +384,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Casts rays against the solids of the elements the filter passes and returns what the ray hits.</summary>
-    public class ReferenceIntersector
+    public partial class ReferenceIntersector
     {
         private readonly ElementFilter filter;
         private readonly FindReferenceTarget target;
@@ -430,7 +432,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FailureDefinitionId
+    public partial class FailureDefinitionId
     {
         public Guid Guid { get; } = Guid.NewGuid();
     }
@@ -499,7 +501,7 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.DB.IFC
 {
-    public static class ExporterIFCUtils
+    public static partial class ExporterIFCUtils
     {
         /// <summary>Whether the wall's elevation profile was edited: the stand-in's walls are plain boxes.</summary>
         public static bool HasElevationProfile(Wall wall) => false;
@@ -508,16 +510,16 @@ namespace Autodesk.Revit.DB.IFC
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    public class Pipe : MEPCurve { }
+    public partial class Pipe : MEPCurve { }
 
-    public class PipeType : ElementType { }
+    public partial class PipeType : ElementType { }
 
-    public class FlexPipe : MEPCurve { }
+    public partial class FlexPipe : MEPCurve { }
 }
 
 namespace Autodesk.Revit.DB
 {
-    public class MEPCurve : Element
+    public partial class MEPCurve : Element
     {
         public double Diameter { get; internal set; } = 0.5;
     }
@@ -527,7 +529,7 @@ namespace Autodesk.Revit.DB
 {
     public enum DimensionStyleType { Linear, Angular, Radial, ArcLength, SpotElevation, SpotCoordinate, SpotSlope, Diameter, LinearFixed, AlignmentStationLabel }
 
-    public class DimensionType : ElementType
+    public partial class DimensionType : ElementType
     {
         internal DimensionStyleType styleType = DimensionStyleType.Linear;
         public DimensionStyleType StyleType => styleType;

@@ -69,6 +69,10 @@ namespace Autodesk.Revit.DB
         OST_VolumeOfInterest = -2006000,
         OST_Walls = -2000011,
         OST_Windows = -2000014,
+        // Added for the view commands: elevation markers, view crop regions, material takeoffs.
+        OST_Elev = -2000535,
+        OST_CropBoundary = -2000549,
+        OST_Materials = -2000700,
     }
 
     public enum BuiltInParameter
@@ -134,5 +138,11 @@ namespace Autodesk.Revit.DB
         WALL_HEIGHT_TYPE = -1100047,
         WALL_TOP_OFFSET = -1100048,
         WALL_USER_HEIGHT_PARAM = -1100049,
+        // Ids the project's code names by number (RevitViewModelBuilder): the view type's name, and the view type's
+        // number, which views have and view templates don't.
+        VIEW_TYPE = -1012106,
+        VIEW_TYPE_ID = -1005091,
+        // Added for the view commands: the crop region on/off parameter of views.
+        VIEWER_CROP_REGION = -1100050,
     }
 }

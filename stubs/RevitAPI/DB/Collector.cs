@@ -2,7 +2,7 @@
 // collector over the in-memory document.
 namespace Autodesk.Revit.DB
 {
-    public abstract class ElementFilter
+    public abstract partial class ElementFilter
     {
         public bool Inverted { get; protected set; }
         public bool PassesElement(Element element) => Passes(element) != Inverted;
@@ -10,11 +10,11 @@ namespace Autodesk.Revit.DB
         internal abstract bool Passes(Element element);
     }
 
-    public abstract class ElementQuickFilter : ElementFilter { }
+    public abstract partial class ElementQuickFilter : ElementFilter { }
 
-    public abstract class ElementSlowFilter : ElementFilter { }
+    public abstract partial class ElementSlowFilter : ElementFilter { }
 
-    public class ElementCategoryFilter : ElementQuickFilter
+    public partial class ElementCategoryFilter : ElementQuickFilter
     {
         public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category)) { }
         public ElementCategoryFilter(BuiltInCategory category, bool inverted) : this(new ElementId(category), inverted) { }
@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => (long)element.categoryId == CategoryId.Value;
     }
 
-    public class ElementMulticategoryFilter : ElementQuickFilter
+    public partial class ElementMulticategoryFilter : ElementQuickFilter
     {
         private readonly HashSet<long> categories;
         public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) : this(categories, false) { }
@@ -48,7 +48,7 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => categories.Contains((long)element.categoryId);
     }
 
-    public class ElementClassFilter : ElementQuickFilter
+    public partial class ElementClassFilter : ElementQuickFilter
     {
         private readonly Type type;
         public ElementClassFilter(Type type) : this(type, false) { }
@@ -60,14 +60,14 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => type.IsInstanceOfType(element);
     }
 
-    public class ElementIsElementTypeFilter : ElementQuickFilter
+    public partial class ElementIsElementTypeFilter : ElementQuickFilter
     {
         public ElementIsElementTypeFilter() : this(false) { }
         public ElementIsElementTypeFilter(bool inverted) => Inverted = inverted;
         internal override bool Passes(Element element) => element is ElementType;
     }
 
-    public class ElementOwnerViewFilter : ElementQuickFilter
+    public partial class ElementOwnerViewFilter : ElementQuickFilter
     {
         private readonly ElementId viewId;
         public ElementOwnerViewFilter(ElementId viewId) : this(viewId, false) { }
@@ -79,7 +79,7 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => element.OwnerViewId == viewId;
     }
 
-    public class ElementLevelFilter : ElementQuickFilter
+    public partial class ElementLevelFilter : ElementQuickFilter
     {
         private readonly ElementId levelId;
         public ElementLevelFilter(ElementId levelId) : this(levelId, false) { }
@@ -91,14 +91,14 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => element.LevelId == levelId;
     }
 
-    public class ExclusionFilter : ElementQuickFilter
+    public partial class ExclusionFilter : ElementQuickFilter
     {
         private readonly HashSet<ElementId> ids;
         public ExclusionFilter(ICollection<ElementId> ids) => this.ids = new HashSet<ElementId>(ids);
         internal override bool Passes(Element element) => !ids.Contains(element.Id);
     }
 
-    public class BoundingBoxIntersectsFilter : ElementQuickFilter
+    public partial class BoundingBoxIntersectsFilter : ElementQuickFilter
     {
         private readonly Outline outline;
         private readonly double tolerance;
@@ -118,7 +118,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class BoundingBoxIsInsideFilter : ElementQuickFilter
+    public partial class BoundingBoxIsInsideFilter : ElementQuickFilter
     {
         private readonly Outline outline;
         public BoundingBoxIsInsideFilter(Outline outline) : this(outline, false) { }
@@ -134,35 +134,35 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class LogicalOrFilter : ElementLogicalFilter
+    public partial class LogicalOrFilter : ElementLogicalFilter
     {
         public LogicalOrFilter(ElementFilter a, ElementFilter b) : base(new[] { a, b }) { }
         public LogicalOrFilter(IList<ElementFilter> filters) : base(filters) { }
         internal override bool Passes(Element element) => filters.Any(f => f.PassesElement(element));
     }
 
-    public class LogicalAndFilter : ElementLogicalFilter
+    public partial class LogicalAndFilter : ElementLogicalFilter
     {
         public LogicalAndFilter(ElementFilter a, ElementFilter b) : base(new[] { a, b }) { }
         public LogicalAndFilter(IList<ElementFilter> filters) : base(filters) { }
         internal override bool Passes(Element element) => filters.All(f => f.PassesElement(element));
     }
 
-    public abstract class ElementLogicalFilter : ElementFilter
+    public abstract partial class ElementLogicalFilter : ElementFilter
     {
         internal readonly List<ElementFilter> filters;
         protected ElementLogicalFilter(IEnumerable<ElementFilter> filters) => this.filters = filters.ToList();
         public IList<ElementFilter> GetFilters() => filters.ToList();
     }
 
-    public class FamilySymbolFilter : ElementQuickFilter
+    public partial class FamilySymbolFilter : ElementQuickFilter
     {
         private readonly ElementId familyId;
         public FamilySymbolFilter(ElementId familyId) => this.familyId = familyId;
         internal override bool Passes(Element element) => element is FamilySymbol s && s.Family?.Id == familyId;
     }
 
-    public class FamilyInstanceFilter : ElementQuickFilter
+    public partial class FamilyInstanceFilter : ElementQuickFilter
     {
         private readonly ElementId symbolId;
         public FamilyInstanceFilter(Document document, ElementId familySymbolId) => symbolId = familySymbolId;
@@ -170,13 +170,13 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Filters by an arbitrary predicate; the building block of the derived filters (room, tag, ...).</summary>
-    public abstract class ElementPredicateFilter : ElementSlowFilter
+    public abstract partial class ElementPredicateFilter : ElementSlowFilter
     {
         internal abstract bool Test(Element element);
         internal override bool Passes(Element element) => Test(element);
     }
 
-    public class FilteredElementCollector : IEnumerable<Element>
+    public partial class FilteredElementCollector : IEnumerable<Element>
     {
         private readonly Document document;
         private readonly List<ElementFilter> filters = new List<ElementFilter>();
@@ -262,7 +262,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FilteredElementIdIterator : IEnumerator<ElementId>
+    public partial class FilteredElementIdIterator : IEnumerator<ElementId>
     {
         private readonly List<ElementId> ids;
         private int index = -1;

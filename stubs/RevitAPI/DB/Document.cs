@@ -244,6 +244,9 @@ namespace Autodesk.Revit.DB
                 case Dictionary<string, StorageType> d: return new Dictionary<string, StorageType>(d);
                 case Dictionary<Guid, ExtensibleStorage.Entity> d: return d.ToDictionary(p => p.Key, p => p.Value.Copy());
                 case HashSet<ElementId> h: return new HashSet<ElementId>(h);
+                case ScheduleDefinition sd: return sd.Copy();
+                case LocationPoint lp: return new LocationPoint(lp.Point) { Rotation = lp.Rotation };
+                case LocationCurve lc: return new LocationCurve(lc.Curve);
                 case System.Collections.IList list when value.GetType().IsGenericType:
                     System.Collections.IList copy = (System.Collections.IList)Activator.CreateInstance(value.GetType());
                     foreach (object item in list) copy.Add(item);
@@ -271,7 +274,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Transaction : IDisposable
+    public partial class Transaction : IDisposable
     {
         private readonly Document document;
         private Dictionary<long, (Element Element, object[] State)> before;
@@ -347,7 +350,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class SubTransaction : IDisposable
+    public partial class SubTransaction : IDisposable
     {
         private readonly Document document;
         private Dictionary<long, (Element Element, object[] State)> before;
@@ -385,7 +388,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class TransactionGroup : IDisposable
+    public partial class TransactionGroup : IDisposable
     {
         private readonly Document document;
         private Dictionary<long, (Element Element, object[] State)> before;
@@ -451,7 +454,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Whether the running code is inside an API context (a command, an external event, an updater, startup).</summary>
-    public static class ApiContext
+    public static partial class ApiContext
     {
         [ThreadStatic] private static int depth;
 
@@ -466,7 +469,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FailureHandlingOptions
+    public partial class FailureHandlingOptions
     {
         public IFailuresPreprocessor Preprocessor { get; private set; }
         public bool ClearAfterRollback { get; private set; }
@@ -505,22 +508,22 @@ namespace Autodesk.Revit.DB
 
     public enum UnitSystem { Imperial, Metric }
 
-    public class Units
+    public partial class Units
     {
         public Units(UnitSystem system) => UnitSystem = system;
         public UnitSystem UnitSystem { get; }
     }
 
-    public class ProjectInfo : Element
+    public partial class ProjectInfo : Element
     {
         public string Number { get; set; } = "";
         public string Address { get; set; } = "";
         public string ClientName { get; set; } = "";
     }
 
-    public class Phase : Element { }
+    public partial class Phase : Element { }
 
-    public class PhaseArray : IEnumerable<Phase>
+    public partial class PhaseArray : IEnumerable<Phase>
     {
         private readonly List<Phase> items;
         internal PhaseArray(IEnumerable<Phase> phases) => items = phases.ToList();

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    public partial class ElementId : IEquatable<ElementId>, IComparable<ElementId>
     {
         public static ElementId InvalidElementId { get; } = new ElementId(-1L);
 
@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType { None, Integer, Double, String, ElementId }
 
-    public class Definition
+    public partial class Definition
     {
         public string Name { get; internal set; }
         internal StorageType Storage { get; set; }
@@ -38,18 +38,18 @@ namespace Autodesk.Revit.DB
         public ForgeTypeId GetGroupTypeId() => new ForgeTypeId("Data");
     }
 
-    public class InternalDefinition : Definition
+    public partial class InternalDefinition : Definition
     {
         public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
         public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(BuiltInParameter) : new ElementId((long)Name.GetHashCode());
     }
 
-    public class ExternalDefinition : Definition
+    public partial class ExternalDefinition : Definition
     {
         public Guid GUID { get; internal set; }
     }
 
-    public class ForgeTypeId : IEquatable<ForgeTypeId>
+    public partial class ForgeTypeId : IEquatable<ForgeTypeId>
     {
         public string TypeId { get; }
         public ForgeTypeId() : this("") { }
@@ -61,7 +61,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>A parameter of one element: it reads and writes the element's value table, or a property for built-in ones.</summary>
-    public class Parameter
+    public partial class Parameter
     {
         private readonly Func<object> get;
         private readonly Action<object> set;
@@ -124,7 +124,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ParameterSet : IEnumerable<Parameter>
+    public partial class ParameterSet : IEnumerable<Parameter>
     {
         private readonly List<Parameter> items;
         internal ParameterSet(IEnumerable<Parameter> parameters) => items = parameters.ToList();
@@ -136,7 +136,7 @@ namespace Autodesk.Revit.DB
 
     public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
 
-    public class Category
+    public partial class Category
     {
         internal Category(BuiltInCategory builtIn, string name, CategoryType type)
         {
@@ -177,7 +177,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CategoryNameMap : IEnumerable<Category>
+    public partial class CategoryNameMap : IEnumerable<Category>
     {
         private readonly List<Category> items = new List<Category>();
         internal void Add(Category c) => items.Add(c);
@@ -189,7 +189,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class Categories : CategoryNameMap
+    public partial class Categories : CategoryNameMap
     {
         internal Categories()
         {
@@ -202,28 +202,33 @@ namespace Autodesk.Revit.DB
         internal Category Find(ElementId id) => this.FirstOrDefault(c => c.Id == id);
     }
 
-    public class Settings
+    public partial class Settings
     {
         public Categories Categories { get; } = new Categories();
     }
 
-    public abstract class Location
+    public abstract partial class Location
     {
         internal Element Owner { get; set; }
         public virtual bool Move(XYZ translation) => false;
     }
 
-    public class LocationPoint : Location
+    public partial class LocationPoint : Location
     {
         public LocationPoint(XYZ point) => Point = point;
         public XYZ Point { get; internal set; }
         public double Rotation { get; internal set; }
+        public override bool Equals(object obj) => obj is LocationPoint lp && Equals(lp.Point, Point) && lp.Rotation == Rotation;
+        public override int GetHashCode() => Point?.GetHashCode() ?? 0;
     }
 
     public partial class LocationCurve : Location
     {
         public LocationCurve(Curve curve) => Curve = curve;
         public Curve Curve { get; set; }
+        public override bool Equals(object obj) => obj is LocationCurve lc && (ReferenceEquals(lc.Curve, Curve)
+            || (lc.Curve.GetType() == Curve.GetType() && lc.Curve.GetEndPoint(0).Equals(Curve.GetEndPoint(0)) && lc.Curve.GetEndPoint(1).Equals(Curve.GetEndPoint(1))));
+        public override int GetHashCode() => Curve?.GetEndPoint(0).GetHashCode() ?? 0;
     }
 
     /// <summary>The base of every element of the in-memory model.</summary>
@@ -411,7 +416,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"{GetType().Name} {Id} '{Name}'";
     }
 
-    public class ElementType : Element
+    public partial class ElementType : Element
     {
         public string FamilyName { get; internal set; } = "";
 

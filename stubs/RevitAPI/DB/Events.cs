@@ -3,12 +3,12 @@ namespace Autodesk.Revit.DB.Events
 {
     public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone, TransactionRolledBack, TransactionGroupRolledBack }
 
-    public class RevitAPIEventArgs : EventArgs
+    public partial class RevitAPIEventArgs : EventArgs
     {
         public bool IsValidObject => true;
     }
 
-    public class DocumentChangedEventArgs : RevitAPIEventArgs
+    public partial class DocumentChangedEventArgs : RevitAPIEventArgs
     {
         private readonly Document document;
         private readonly ICollection<ElementId> added, modified, deleted;
@@ -33,19 +33,19 @@ namespace Autodesk.Revit.DB.Events
         public IList<string> GetTransactionNames() => new List<string> { transactionName };
     }
 
-    public class DocumentOpenedEventArgs : RevitAPIEventArgs
+    public partial class DocumentOpenedEventArgs : RevitAPIEventArgs
     {
         internal DocumentOpenedEventArgs(Document document) => Document = document;
         public Document Document { get; }
     }
 
-    public class DocumentCreatedEventArgs : RevitAPIEventArgs
+    public partial class DocumentCreatedEventArgs : RevitAPIEventArgs
     {
         internal DocumentCreatedEventArgs(Document document) => Document = document;
         public Document Document { get; }
     }
 
-    public class DocumentClosingEventArgs : RevitAPIEventArgs
+    public partial class DocumentClosingEventArgs : RevitAPIEventArgs
     {
         internal DocumentClosingEventArgs(Document document) => Document = document;
         public Document Document { get; }

@@ -4,7 +4,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 {
     public enum AccessLevel { Public, Vendor, Application }
 
-    public class Field
+    public partial class Field
     {
         internal Field(Schema schema, string name, Type valueType)
         {
@@ -18,13 +18,13 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Type ValueType { get; }
     }
 
-    public class FieldBuilder
+    public partial class FieldBuilder
     {
         internal FieldBuilder() { }
         public FieldBuilder SetDocumentation(string documentation) => this;
     }
 
-    public class Schema
+    public partial class Schema
     {
         private static readonly Dictionary<Guid, Schema> schemas = new Dictionary<Guid, Schema>();
         internal readonly List<Field> fields = new List<Field>();
@@ -54,7 +54,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
     }
 
-    public class SchemaBuilder
+    public partial class SchemaBuilder
     {
         private readonly Guid guid;
         private string name = "";
@@ -84,7 +84,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
     }
 
-    public class Entity
+    public partial class Entity
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 

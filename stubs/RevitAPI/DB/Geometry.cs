@@ -2,7 +2,7 @@
 // planes and boxes, with the real math. Lengths are in feet, as in Revit.
 namespace Autodesk.Revit.DB
 {
-    public class XYZ
+    public partial class XYZ
     {
         public static XYZ Zero { get; } = new XYZ(0, 0, 0);
         public static XYZ BasisX { get; } = new XYZ(1, 0, 0);
@@ -66,7 +66,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => FormattableString.Invariant($"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})");
     }
 
-    public class UV
+    public partial class UV
     {
         public static UV Zero { get; } = new UV(0, 0);
         public static UV BasisU { get; } = new UV(1, 0);
@@ -96,7 +96,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => FormattableString.Invariant($"({U:0.000000000}, {V:0.000000000})");
     }
 
-    public class Transform
+    public partial class Transform
     {
         public Transform(Transform source)
         {
@@ -175,7 +175,7 @@ namespace Autodesk.Revit.DB
 
     public enum SetComparisonResult { Disjoint = 0, Overlap = 1, Subset = 2, Superset = 4, Equal = 8, BothEmpty = 16 }
 
-    public class IntersectionResult
+    public partial class IntersectionResult
     {
         internal IntersectionResult(XYZ point, double parameter, UV uv = null)
         {
@@ -191,7 +191,7 @@ namespace Autodesk.Revit.DB
         public double EdgeParameter => Parameter;
     }
 
-    public class IntersectionResultArray : IEnumerable<IntersectionResult>
+    public partial class IntersectionResultArray : IEnumerable<IntersectionResult>
     {
         private readonly List<IntersectionResult> items = new List<IntersectionResult>();
         public int Size => items.Count;
@@ -202,7 +202,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public abstract class GeometryObject
+    public abstract partial class GeometryObject
     {
         public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
         public Visibility Visibility => Visibility.Visible;
@@ -211,7 +211,7 @@ namespace Autodesk.Revit.DB
 
     public enum Visibility { Invisible, Visible }
 
-    public abstract class Curve : GeometryObject
+    public abstract partial class Curve : GeometryObject
     {
         public abstract bool IsBound { get; }
         public abstract double Length { get; }
@@ -269,7 +269,7 @@ namespace Autodesk.Revit.DB
         public Curve Clone() => CreateTransformed(Transform.Identity);
     }
 
-    public class Line : Curve
+    public partial class Line : Curve
     {
         private readonly XYZ origin;
         private readonly XYZ end;
@@ -368,7 +368,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Arc : Curve
+    public partial class Arc : Curve
     {
         private Arc(Plane plane, double radius, double start, double end)
         {
@@ -434,13 +434,13 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public abstract class Surface : GeometryObject
+    public abstract partial class Surface : GeometryObject
     {
         /// <summary>The point's coordinates on the surface and its distance from it.</summary>
         public abstract void Project(XYZ point, out UV uv, out double distance);
     }
 
-    public class Plane : Surface
+    public partial class Plane : Surface
     {
         private Plane(XYZ origin, XYZ xVec, XYZ yVec)
         {
@@ -476,7 +476,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class BoundingBoxXYZ
+    public partial class BoundingBoxXYZ
     {
         public BoundingBoxXYZ() { }
 
@@ -498,7 +498,7 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => Min.GetHashCode() ^ Max.GetHashCode();
     }
 
-    public class BoundingBoxUV
+    public partial class BoundingBoxUV
     {
         public BoundingBoxUV() { }
         public BoundingBoxUV(double minU, double minV, double maxU, double maxV)
@@ -513,7 +513,7 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => Min.GetHashCode() ^ Max.GetHashCode();
     }
 
-    public class Outline
+    public partial class Outline
     {
         public Outline(XYZ minimumPoint, XYZ maximumPoint)
         {
@@ -541,7 +541,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CurveLoop : IEnumerable<Curve>
+    public partial class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> curves = new List<Curve>();
 
@@ -639,7 +639,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => curves.GetEnumerator();
     }
 
-    public class CurveLoopIterator : IEnumerator<Curve>
+    public partial class CurveLoopIterator : IEnumerator<Curve>
     {
         private readonly List<Curve> curves;
         private int index = -1;
@@ -651,7 +651,7 @@ namespace Autodesk.Revit.DB
         public void Dispose() { }
     }
 
-    public class CurveArray : IEnumerable<Curve>
+    public partial class CurveArray : IEnumerable<Curve>
     {
         private readonly List<Curve> items = new List<Curve>();
         public int Size => items.Count;
@@ -663,7 +663,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class CurveArrArray : IEnumerable<CurveArray>
+    public partial class CurveArrArray : IEnumerable<CurveArray>
     {
         private readonly List<CurveArray> items = new List<CurveArray>();
         public int Size => items.Count;
@@ -677,7 +677,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.Exceptions
 {
-    public class ArgumentsInconsistentException : ArgumentException
+    public partial class ArgumentsInconsistentException : ArgumentException
     {
         public ArgumentsInconsistentException(string message) : base(message) { }
     }

@@ -7,14 +7,14 @@ namespace Autodesk.Revit.DB
 {
     public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
 
-    public class Family : Element
+    public partial class Family : Element
     {
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(Document.AllElements.OfType<FamilySymbol>().Where(s => s.familyId == Id).Select(s => s.Id));
         public Category FamilyCategory => Document.GetElement(GetFamilySymbolIds().FirstOrDefault())?.Category;
         public bool IsEditable => true;
     }
 
-    public class FamilySymbol : ElementType
+    public partial class FamilySymbol : ElementType
     {
         internal ElementId familyId = ElementId.InvalidElementId;
         internal double width = 3, height = 7, depth = 0.5;
@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
         public void Activate() { Document.RequireTransaction(); isActive = true; }
     }
 
-    public class FamilyInstance : Element
+    public partial class FamilyInstance : Element
     {
         internal ElementId hostId = ElementId.InvalidElementId;
         internal XYZ facingOrientation = XYZ.BasisY;
@@ -108,7 +108,7 @@ namespace Autodesk.Revit.DB
 
     public enum FamilyInstanceReferenceType { Left, CenterLeftRight, Right, Front, CenterFrontBack, Back, Bottom, CenterElevation, Top, NotAReference, StrongReference, WeakReference }
 
-    public class HostObject : Element
+    public partial class HostObject : Element
     {
         public IList<ElementId> FindInserts(bool addRectOpenings, bool includeShadows, bool includeEmbeddedWalls, bool includeSharedEmbeddedInserts)
             => Document.AllElements.OfType<FamilyInstance>().Where(f => f.hostId == Id).Select(f => f.Id).ToList();
@@ -118,7 +118,7 @@ namespace Autodesk.Revit.DB
 
     public enum WallFunction { Interior, Exterior, Foundation, Retaining, Soffit, CoreShaft }
 
-    public class WallType : HostObjAttributes
+    public partial class WallType : HostObjAttributes
     {
         internal double width = 0.5;
         internal WallKind kind = WallKind.Basic;
@@ -129,7 +129,7 @@ namespace Autodesk.Revit.DB
         public WallFunction Function => function;
     }
 
-    public class HostObjAttributes : ElementType { }
+    public partial class HostObjAttributes : ElementType { }
 
     /// <summary>A straight wall: a box along its location line, from its base level up its height.</summary>
     public partial class Wall : HostObject
@@ -210,12 +210,12 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetPanelIds() => new List<ElementId>();
     }
 
-    public abstract class DatumPlane : Element
+    public abstract partial class DatumPlane : Element
     {
         public ICollection<ElementId> GetPropagationViews(View view) => new List<ElementId>();
     }
 
-    public class Grid : DatumPlane
+    public partial class Grid : DatumPlane
     {
         public Curve Curve => ((LocationCurve)location).Curve;
         public bool IsCurved => !(Curve is Line);
@@ -261,7 +261,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public abstract class CurveElement : Element
+    public abstract partial class CurveElement : Element
     {
         public Curve GeometryCurve
         {
@@ -274,15 +274,15 @@ namespace Autodesk.Revit.DB
         public bool IsLinesStyle => false;
     }
 
-    public class ModelCurve : CurveElement { }
+    public partial class ModelCurve : CurveElement { }
 
-    public class DetailCurve : CurveElement { }
+    public partial class DetailCurve : CurveElement { }
 
-    public class DetailLine : DetailCurve { }
+    public partial class DetailLine : DetailCurve { }
 
-    public class ModelLine : ModelCurve { }
+    public partial class ModelLine : ModelCurve { }
 
-    public class GraphicsStyle : Element
+    public partial class GraphicsStyle : Element
     {
         public Category GraphicsStyleCategory => Category;
     }
@@ -308,7 +308,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Color
+    public partial class Color
     {
         public Color(byte red, byte green, byte blue)
         {
@@ -325,7 +325,7 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => (Red << 16) | (Green << 8) | Blue;
     }
 
-    public class ColorWithTransparency
+    public partial class ColorWithTransparency
     {
         public ColorWithTransparency() { }
         public ColorWithTransparency(uint red, uint green, uint blue, uint transparency)
@@ -349,7 +349,7 @@ namespace Autodesk.Revit.DB
         public Color GetColor() => new Color((byte)Red, (byte)Green, (byte)Blue);
     }
 
-    public class FillPatternElement : Element
+    public partial class FillPatternElement : Element
     {
         public static FillPatternElement GetFillPatternElementByName(Document document, FillPatternTarget target, string name)
             => document.AllElements.OfType<FillPatternElement>().FirstOrDefault(f => f.Name == name);
@@ -359,7 +359,7 @@ namespace Autodesk.Revit.DB
 
     public partial class RevitLinkType : ElementType { }
 
-    public class RevitLinkInstance : Element
+    public partial class RevitLinkInstance : Element
     {
         internal Document linkDocument;
         public Document GetLinkDocument() => linkDocument;
@@ -370,7 +370,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Architecture
 {
-    public abstract class SpatialElement : Element
+    public abstract partial class SpatialElement : Element
     {
         internal List<XYZ> boundary = new List<XYZ>();
         internal string number = "";
@@ -406,7 +406,7 @@ namespace Autodesk.Revit.DB.Architecture
         }
     }
 
-    public class Room : SpatialElement
+    public partial class Room : SpatialElement
     {
         public bool IsPointInRoom(XYZ point)
         {
@@ -431,18 +431,18 @@ namespace Autodesk.Revit.DB.Architecture
         }
     }
 
-    public class RoomTag : SpatialElementTag
+    public partial class RoomTag : SpatialElementTag
     {
         public Room Room => Document.GetElement(taggedId) as Room;
         public ElementId TaggedLocalRoomId => taggedId;
     }
 
-    public class RoomFilter : ElementPredicateFilter
+    public partial class RoomFilter : ElementPredicateFilter
     {
         internal override bool Test(Element element) => element is Room;
     }
 
-    public class RoomTagFilter : ElementPredicateFilter
+    public partial class RoomTagFilter : ElementPredicateFilter
     {
         internal override bool Test(Element element) => element is RoomTag;
     }
@@ -452,13 +452,13 @@ namespace Autodesk.Revit.DB
 {
     public enum SpatialElementBoundaryLocation { Finish, Center, CoreBoundary, CoreCenter }
 
-    public class SpatialElementBoundaryOptions
+    public partial class SpatialElementBoundaryOptions
     {
         public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; } = SpatialElementBoundaryLocation.Finish;
         public bool StoreFreeBoundaryFaces { get; set; }
     }
 
-    public class BoundarySegment
+    public partial class BoundarySegment
     {
         private readonly Curve curve;
         internal BoundarySegment(Curve curve, ElementId elementId)

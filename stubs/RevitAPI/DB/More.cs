@@ -2,15 +2,15 @@
 // area and space elements and tags, parameter filter rules, graphic overrides, material appearance.
 namespace Autodesk.Revit.DB
 {
-    public class Floor : HostObject { }
+    public partial class Floor : HostObject { }
 
-    public class RoofBase : HostObject { }
+    public partial class RoofBase : HostObject { }
 
-    public class FootPrintRoof : RoofBase { }
+    public partial class FootPrintRoof : RoofBase { }
 
-    public class Ceiling : HostObject { }
+    public partial class Ceiling : HostObject { }
 
-    public class ElementArray : IEnumerable<Element>
+    public partial class ElementArray : IEnumerable<Element>
     {
         private readonly List<Element> items = new List<Element>();
         public int Size => items.Count;
@@ -41,7 +41,7 @@ namespace Autodesk.Revit.DB
 
     public enum ShellLayerType { Exterior, Interior }
 
-    public static class HostObjectUtils
+    public static partial class HostObjectUtils
     {
         /// <summary>The wall's exterior or interior side face (the face the wall's orientation points out of, or its opposite).</summary>
         public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType shellLayerType)
@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
         public bool IsExternalFileReference() => this is RevitLinkType;
     }
 
-    public class ParameterMap : IEnumerable<Parameter>
+    public partial class ParameterMap : IEnumerable<Parameter>
     {
         private readonly IList<Parameter> parameters;
         internal ParameterMap(IList<Parameter> parameters) => this.parameters = parameters;
@@ -137,7 +137,7 @@ namespace Autodesk.Revit.DB
         public Creation.FamilyItemFactory FamilyCreate => throw new Exceptions.InvalidOperationException("FamilyCreate is only available in a family document.");
     }
 
-    public class SpatialElementTag : Element
+    public partial class SpatialElementTag : Element
     {
         internal ElementId taggedId = ElementId.InvalidElementId;
         internal XYZ head = XYZ.Zero;
@@ -159,29 +159,29 @@ namespace Autodesk.Revit.DB
         internal override bool DependsOn(ElementId id) => taggedId == id;
     }
 
-    public class Area : Architecture.SpatialElement { }
+    public partial class Area : Architecture.SpatialElement { }
 
-    public class AreaTag : SpatialElementTag
+    public partial class AreaTag : SpatialElementTag
     {
         public Area Area => Document.GetElement(taggedId) as Area;
     }
 
-    public class AreaFilter : ElementPredicateFilter
+    public partial class AreaFilter : ElementPredicateFilter
     {
         internal override bool Test(Element element) => element is Area;
     }
 
-    public class AreaTagFilter : ElementPredicateFilter
+    public partial class AreaTagFilter : ElementPredicateFilter
     {
         internal override bool Test(Element element) => element is AreaTag;
     }
 
-    public abstract class FilterableValueProvider
+    public abstract partial class FilterableValueProvider
     {
         internal abstract object Value(Element element);
     }
 
-    public class ParameterValueProvider : FilterableValueProvider
+    public partial class ParameterValueProvider : FilterableValueProvider
     {
         private readonly ElementId parameterId;
         public ParameterValueProvider(ElementId parameterId) => this.parameterId = parameterId;
@@ -204,32 +204,32 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public abstract class FilterRule
+    public abstract partial class FilterRule
     {
         internal abstract bool Passes(Element element);
     }
 
-    public abstract class FilterStringRuleEvaluator
+    public abstract partial class FilterStringRuleEvaluator
     {
         internal abstract bool Evaluate(string value, string rule);
     }
 
-    public class FilterStringEquals : FilterStringRuleEvaluator
+    public partial class FilterStringEquals : FilterStringRuleEvaluator
     {
         internal override bool Evaluate(string value, string rule) => string.Equals(value, rule, StringComparison.OrdinalIgnoreCase);
     }
 
-    public class FilterStringContains : FilterStringRuleEvaluator
+    public partial class FilterStringContains : FilterStringRuleEvaluator
     {
         internal override bool Evaluate(string value, string rule) => value != null && value.IndexOf(rule, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 
-    public class FilterStringBeginsWith : FilterStringRuleEvaluator
+    public partial class FilterStringBeginsWith : FilterStringRuleEvaluator
     {
         internal override bool Evaluate(string value, string rule) => value != null && value.StartsWith(rule, StringComparison.OrdinalIgnoreCase);
     }
 
-    public class FilterStringRule : FilterRule
+    public partial class FilterStringRule : FilterRule
     {
         private readonly FilterableValueProvider provider;
         private readonly FilterStringRuleEvaluator evaluator;
@@ -246,7 +246,7 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => evaluator.Evaluate(provider.Value(element) as string, ruleString);
     }
 
-    public class ElementParameterFilter : ElementSlowFilter
+    public partial class ElementParameterFilter : ElementSlowFilter
     {
         private readonly IList<FilterRule> rules;
         public ElementParameterFilter(FilterRule rule) : this(new List<FilterRule> { rule }) { }
@@ -260,7 +260,7 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => rules.All(r => r.Passes(element));
     }
 
-    public class OverrideGraphicSettings
+    public partial class OverrideGraphicSettings
     {
         public Color ProjectionLineColor { get; private set; } = new Color(0, 0, 0);
         public int ProjectionLineWeight { get; private set; } = -1;
@@ -282,7 +282,7 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings GetElementOverrides(ElementId elementId) => overrides.TryGetValue(elementId, out OverrideGraphicSettings s) ? s : new OverrideGraphicSettings();
     }
 
-    public class AppearanceAssetElement : Element
+    public partial class AppearanceAssetElement : Element
     {
         public static AppearanceAssetElement GetAppearanceAssetElementByName(Document document, string name)
             => document.AllElements.OfType<AppearanceAssetElement>().FirstOrDefault(a => a.Name == name);
@@ -306,19 +306,19 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public class Space : Architecture.SpatialElement { }
+    public partial class Space : Architecture.SpatialElement { }
 
-    public class SpaceTag : SpatialElementTag
+    public partial class SpaceTag : SpatialElementTag
     {
         public Space Space => Document.GetElement(taggedId) as Space;
     }
 
-    public class SpaceFilter : ElementPredicateFilter
+    public partial class SpaceFilter : ElementPredicateFilter
     {
         internal override bool Test(Element element) => element is Space;
     }
 
-    public class SpaceTagFilter : ElementPredicateFilter
+    public partial class SpaceTagFilter : ElementPredicateFilter
     {
         internal override bool Test(Element element) => element is SpaceTag;
     }
@@ -328,7 +328,7 @@ namespace Autodesk.Revit.Creation
 {
     using Autodesk.Revit.DB;
 
-    public class FamilyItemFactory
+    public partial class FamilyItemFactory
     {
         internal FamilyItemFactory() { }
         public ModelCurve NewModelCurve(Curve curve, SketchPlane sketchPlane) => throw new Exceptions.InvalidOperationException("Not a family document.");
@@ -337,7 +337,7 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.DB
 {
-    public static class ElementTransformUtils
+    public static partial class ElementTransformUtils
     {
         /// <summary>Copies the element, moved by the translation; the copy's id is returned.</summary>
         public static ICollection<ElementId> CopyElement(Document document, ElementId elementId, XYZ translation)
@@ -389,5 +389,88 @@ namespace Autodesk.Revit.DB
                 view.upDirection = t.OfVector(view.upDirection);
             }
         }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public abstract partial class FilterNumericRuleEvaluator
+    {
+        internal abstract bool Evaluate(double value, double rule, double epsilon);
+    }
+
+    public partial class FilterNumericGreater : FilterNumericRuleEvaluator
+    {
+        internal override bool Evaluate(double value, double rule, double epsilon) => value > rule + epsilon;
+    }
+
+    public partial class FilterNumericGreaterOrEqual : FilterNumericRuleEvaluator
+    {
+        internal override bool Evaluate(double value, double rule, double epsilon) => value >= rule - epsilon;
+    }
+
+    public partial class FilterNumericLess : FilterNumericRuleEvaluator
+    {
+        internal override bool Evaluate(double value, double rule, double epsilon) => value < rule - epsilon;
+    }
+
+    public partial class FilterNumericEquals : FilterNumericRuleEvaluator
+    {
+        internal override bool Evaluate(double value, double rule, double epsilon) => Math.Abs(value - rule) <= epsilon;
+    }
+
+    public partial class FilterIntegerRule : FilterRule
+    {
+        private readonly FilterableValueProvider provider;
+        private readonly FilterNumericRuleEvaluator evaluator;
+        private readonly int ruleValue;
+
+        public FilterIntegerRule(FilterableValueProvider valueProvider, FilterNumericRuleEvaluator evaluator, int ruleValue)
+        {
+            provider = valueProvider;
+            this.evaluator = evaluator;
+            this.ruleValue = ruleValue;
+        }
+
+        internal override bool Passes(Element element) => provider.Value(element) is int v && evaluator.Evaluate(v, ruleValue, 0);
+    }
+
+    public partial class FilterDoubleRule : FilterRule
+    {
+        private readonly FilterableValueProvider provider;
+        private readonly FilterNumericRuleEvaluator evaluator;
+        private readonly double ruleValue;
+        private readonly double epsilon;
+
+        public FilterDoubleRule(FilterableValueProvider valueProvider, FilterNumericRuleEvaluator evaluator, double ruleValue, double epsilon)
+        {
+            provider = valueProvider;
+            this.evaluator = evaluator;
+            this.ruleValue = ruleValue;
+            this.epsilon = epsilon;
+        }
+
+        internal override bool Passes(Element element) => provider.Value(element) is double v && evaluator.Evaluate(v, ruleValue, epsilon);
+    }
+
+    public partial class RevitLinkType
+    {
+        /// <summary>Whether the linked model is open in the session (a link's document is loaded with the host).</summary>
+        public static bool IsLoaded(Document document, ElementId typeId)
+            => document.AllElements.OfType<RevitLinkInstance>().Any(i => i.GetTypeId() == typeId && i.GetLinkDocument() != null);
+    }
+
+    public partial class Element
+    {
+        /// <summary>Whether the element copies and monitors an element of a linked model (the stand-in's models have none).</summary>
+        public bool IsMonitoringLinkElement() => GetMonitoredLinkElementIds().Count > 0;
+
+        public IList<ElementId> GetMonitoredLinkElementIds() => new List<ElementId>();
+    }
+
+    public partial class Parameter
+    {
+        /// <summary>Whether the user may change the parameter's value in Revit's properties.</summary>
+        public bool UserModifiable => !IsReadOnly;
     }
 }

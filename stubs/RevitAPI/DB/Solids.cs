@@ -5,7 +5,7 @@ namespace Autodesk.Revit.DB
 {
     public enum ElementReferenceType { REFERENCE_TYPE_NONE, REFERENCE_TYPE_LINEAR, REFERENCE_TYPE_SURFACE, REFERENCE_TYPE_FOREIGN, REFERENCE_TYPE_INSTANCE, REFERENCE_TYPE_CUT_EDGE, REFERENCE_TYPE_MESH, REFERENCE_TYPE_SUBELEMENT }
 
-    public class Reference
+    public partial class Reference
     {
         public Reference(Element element) : this(element.Id) { UniqueId = element.UniqueId; }
 
@@ -47,7 +47,7 @@ namespace Autodesk.Revit.DB
         internal static Reference To(Element element, string part, ElementReferenceType type) => new Reference(element) { Part = part, ElementReferenceType = type };
     }
 
-    public class ReferenceArray : IEnumerable<Reference>
+    public partial class ReferenceArray : IEnumerable<Reference>
     {
         private readonly List<Reference> items = new List<Reference>();
         public int Size => items.Count;
@@ -60,7 +60,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class Options
+    public partial class Options
     {
         public bool ComputeReferences { get; set; }
         public bool IncludeNonVisibleObjects { get; set; }
@@ -68,7 +68,7 @@ namespace Autodesk.Revit.DB
         public View View { get; set; }
     }
 
-    public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+    public partial class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     {
         private readonly List<GeometryObject> objects;
         internal GeometryElement(IEnumerable<GeometryObject> objects) => this.objects = objects.ToList();
@@ -82,7 +82,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => objects.GetEnumerator();
     }
 
-    public class GeometryInstance : GeometryObject
+    public partial class GeometryInstance : GeometryObject
     {
         private readonly GeometryElement symbolGeometry;
         internal GeometryInstance(GeometryElement symbolGeometry, Transform transform)
@@ -97,7 +97,7 @@ namespace Autodesk.Revit.DB
         public GeometryElement SymbolGeometry => symbolGeometry;
     }
 
-    public class Solid : GeometryObject
+    public partial class Solid : GeometryObject
     {
         private readonly List<PlanarFace> faces = new List<PlanarFace>();
         private readonly List<Edge> edges = new List<Edge>();
@@ -279,7 +279,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Edge : GeometryObject
+    public partial class Edge : GeometryObject
     {
         internal Edge(XYZ start, XYZ end, PlanarFace face0, PlanarFace face1)
         {
@@ -303,7 +303,7 @@ namespace Autodesk.Revit.DB
         public IList<XYZ> Tessellate() => new List<XYZ> { Start, End };
     }
 
-    public class FaceArray : IEnumerable<Face>
+    public partial class FaceArray : IEnumerable<Face>
     {
         private readonly List<Face> items;
         internal FaceArray(IEnumerable<Face> faces) => items = faces.ToList();
@@ -314,7 +314,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class EdgeArray : IEnumerable<Edge>
+    public partial class EdgeArray : IEnumerable<Edge>
     {
         private readonly List<Edge> items;
         public EdgeArray() => items = new List<Edge>();
@@ -327,7 +327,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class EdgeArrayArray : IEnumerable<EdgeArray>
+    public partial class EdgeArrayArray : IEnumerable<EdgeArray>
     {
         private readonly List<EdgeArray> items;
         internal EdgeArrayArray(IEnumerable<EdgeArray> arrays) => items = arrays.ToList();
@@ -338,7 +338,7 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public static class GeometryCreationUtilities
+    public static partial class GeometryCreationUtilities
     {
         public static Solid CreateExtrusionGeometry(IList<CurveLoop> profileLoops, XYZ extrusionDir, double extrusionDist)
             => Solid.Prism(profileLoops[0].SelectMany(c => c.Tessellate().Take(c.Tessellate().Count - 1)).ToList(), extrusionDir.Normalize() * extrusionDist, null);
@@ -348,7 +348,7 @@ namespace Autodesk.Revit.DB
             => CreateExtrusionGeometry(profileLoops, coordinateFrame.BasisY, 1e-3);
     }
 
-    public class Frame
+    public partial class Frame
     {
         public Frame() : this(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ) { }
         public Frame(XYZ origin, XYZ basisX, XYZ basisY, XYZ basisZ)

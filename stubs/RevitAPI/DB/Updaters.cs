@@ -3,7 +3,7 @@
 // its triggers, inside the transaction, as Revit does.
 namespace Autodesk.Revit.DB
 {
-    public class AddInId
+    public partial class AddInId
     {
         private readonly Guid guid;
         private readonly string name;
@@ -20,7 +20,7 @@ namespace Autodesk.Revit.DB
         public string GetAddInNameFromDocument(Document document) => name;
     }
 
-    public class UpdaterId : IEquatable<UpdaterId>
+    public partial class UpdaterId : IEquatable<UpdaterId>
     {
         private readonly AddInId addInId;
         private readonly Guid guid;
@@ -40,7 +40,7 @@ namespace Autodesk.Revit.DB
 
     public enum ChangePriority { GridsLevelsReferencePlanes, Views, FloorsRoofsStructuralWalls, DoorsOpeningsWindows, Structure, MEPFixtures, Annotations }
 
-    public class ChangeType
+    public partial class ChangeType
     {
         internal static readonly ChangeType Any = new ChangeType("Any");
         internal static readonly ChangeType Addition = new ChangeType("Addition");
@@ -60,7 +60,7 @@ namespace Autodesk.Revit.DB
         string GetAdditionalInformation();
     }
 
-    public class UpdaterData
+    public partial class UpdaterData
     {
         private readonly Document document;
         private readonly ICollection<ElementId> added, modified, deleted;
@@ -140,7 +140,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB
 {
-    public class UpdaterInfo
+    public partial class UpdaterInfo
     {
         internal UpdaterInfo(IUpdater updater, bool enabled)
         {

@@ -22,7 +22,7 @@ namespace Autodesk.Revit.DB
 
     public enum ViewDiscipline { Architectural = 1, Structural = 2, Mechanical = 4, Electrical = 8, Plumbing = 16, Coordination = 4095 }
 
-    public class Level : Element
+    public partial class Level : Element
     {
         internal double elevation;
 
@@ -55,7 +55,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ViewFamilyType : ElementType
+    public partial class ViewFamilyType : ElementType
     {
         internal ViewFamily viewFamily;
         internal ElementId defaultTemplateId = ElementId.InvalidElementId;
@@ -155,6 +155,9 @@ namespace Autodesk.Revit.DB
                 if (value != ElementId.InvalidElementId && (Document.GetElement(value) as View)?.IsTemplate != true)
                     throw new Exceptions.ArgumentException("The id is not a view template.");
                 viewTemplateId = value;
+                // The template controls the view's scale, detail level and discipline.
+                if (Document.GetElement(value) is View template)
+                    ApplyViewTemplateParameters(template);
             }
         }
 
@@ -204,6 +207,7 @@ namespace Autodesk.Revit.DB
             Document.RequireTransaction();
             View copy = (View)Document.CloneElement(this);
             copy.SetNameInternal(ViewNames.Unique(Document, viewType, Name + " Copy"));
+            copy.EnsureCropRegionElement();
             if (option == ViewDuplicateOption.WithDetailing)
                 foreach (Element detail in Document.AllElements.Where(e => e.OwnerViewId == Id).ToList())
                     Document.CloneElement(detail).OwnerViewId = copy.Id;
@@ -234,7 +238,7 @@ namespace Autodesk.Revit.DB
 
         internal override IEnumerable<BuiltInParameter> BuiltInParameters()
             => base.BuiltInParameters().Concat(new[] { BuiltInParameter.VIEW_NAME, BuiltInParameter.VIEW_SCALE, BuiltInParameter.VIEW_DETAIL_LEVEL,
-                BuiltInParameter.VIEW_DISCIPLINE, BuiltInParameter.VIEW_DESCRIPTION, BuiltInParameter.VIEW_PHASE });
+                BuiltInParameter.VIEW_DISCIPLINE, BuiltInParameter.VIEW_DESCRIPTION, BuiltInParameter.VIEW_PHASE }).Concat(ViewerParameters.Of(this));
 
         internal override ParameterBinding BuiltInBinding(BuiltInParameter parameter)
         {
@@ -248,12 +252,14 @@ namespace Autodesk.Revit.DB
                 case BuiltInParameter.VIEW_DESCRIPTION: return Bind("Title on Sheet", StorageType.String, () => description, v => description = (string)v);
                 case BuiltInParameter.VIEW_PHASE: return Bind("Phase", StorageType.ElementId, () => phaseId, v => phaseId = (ElementId)v);
                 case BuiltInParameter.VIEW_FAMILY: return Bind("Family", StorageType.String, () => (Document.GetElement(typeId) as ViewFamilyType)?.ViewFamily.ToString());
+                case BuiltInParameter.VIEW_TYPE: return Bind("View Type", StorageType.String, () => System.Text.RegularExpressions.Regex.Replace(viewType.ToString(), "(?<=[a-z])(?=[A-Z])", " "));
+                case BuiltInParameter.VIEW_TYPE_ID: return isTemplate ? null : Bind("View Type Id", StorageType.Integer, () => (int)viewType);
             }
-            return base.BuiltInBinding(parameter);
+            return ViewerParameters.Binding(this, parameter) ?? base.BuiltInBinding(parameter);
         }
     }
 
-    public class ViewPlan : View
+    public partial class ViewPlan : View
     {
         /// <summary>A floor, ceiling, area or structural plan of the level, of the family type's kind, named after the level.</summary>
         public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
@@ -278,6 +284,7 @@ namespace Autodesk.Revit.DB
                 viewDirection = kind == ViewType.CeilingPlan ? -XYZ.BasisZ : XYZ.BasisZ,
             }, BuiltInCategory.OST_Views);
             plan.SetNameInternal(ViewNames.Unique(document, kind, level.Name));
+            plan.EnsureCropRegionElement();
             if (type.DefaultTemplateId != ElementId.InvalidElementId)
                 plan.viewTemplateId = type.DefaultTemplateId;
             return plan;

@@ -9,7 +9,7 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
 {
-    public class RevitSession
+    public partial class RevitSession
     {
         internal static readonly Queue<ExternalEvent> RaisedEvents = new Queue<ExternalEvent>();
         private readonly List<(IExternalApplication App, UIControlledApplication Controlled)> addIns = new List<(IExternalApplication, UIControlledApplication)>();

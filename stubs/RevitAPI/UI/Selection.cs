@@ -15,7 +15,7 @@ namespace Autodesk.Revit.UI.Selection
         bool AllowReference(Reference reference, XYZ position);
     }
 
-    public class Selection
+    public partial class Selection
     {
         private static readonly Queue<object> userPicks = new Queue<object>();
         private readonly UIDocument uidoc;

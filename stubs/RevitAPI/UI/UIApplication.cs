@@ -25,7 +25,7 @@ namespace Autodesk.Revit.UI
         bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories);
     }
 
-    public class CategorySet : IEnumerable<Category>
+    public partial class CategorySet : IEnumerable<Category>
     {
         private readonly List<Category> items = new List<Category>();
         public void Insert(Category c) => items.Add(c);
@@ -34,7 +34,7 @@ namespace Autodesk.Revit.UI
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class ElementSet : IEnumerable<Element>
+    public partial class ElementSet : IEnumerable<Element>
     {
         private readonly List<Element> items = new List<Element>();
         public int Size => items.Count;
@@ -44,7 +44,7 @@ namespace Autodesk.Revit.UI
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
-    public class ExternalCommandData
+    public partial class ExternalCommandData
     {
         internal ExternalCommandData(UIApplication application) => Application = application;
         public UIApplication Application { get; }
@@ -52,7 +52,7 @@ namespace Autodesk.Revit.UI
         public View View => Application.ActiveUIDocument?.ActiveView;
     }
 
-    public class UIApplication
+    public partial class UIApplication
     {
         private UIDocument activeUIDocument;
         internal readonly Dictionary<Guid, DockablePane> dockablePanes = new Dictionary<Guid, DockablePane>();
@@ -97,7 +97,7 @@ namespace Autodesk.Revit.UI
         public IList<RibbonPanel> GetRibbonPanels(string tabName) => RevitSession.Current.Ribbon.Panels(tabName);
     }
 
-    public class UIDocument
+    public partial class UIDocument
     {
         internal UIDocument(Document document)
         {
@@ -129,7 +129,7 @@ namespace Autodesk.Revit.UI
         public IList<UIView> GetOpenUIViews() => ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(ActiveView) };
     }
 
-    public class UIView
+    public partial class UIView
     {
         private readonly View view;
         internal UIView(View view) => this.view = view;
@@ -155,7 +155,7 @@ namespace Autodesk.Revit.UI
 
     public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
 
-    public class ExternalEvent : IDisposable
+    public partial class ExternalEvent : IDisposable
     {
         private readonly IExternalEventHandler handler;
         private bool pending;
@@ -197,7 +197,7 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Events
 {
-    public class ViewActivatedEventArgs : EventArgs
+    public partial class ViewActivatedEventArgs : EventArgs
     {
         internal ViewActivatedEventArgs(View previous, View current)
         {
@@ -210,7 +210,7 @@ namespace Autodesk.Revit.UI.Events
         public Document Document => CurrentActiveView.Document;
     }
 
-    public class IdlingEventArgs : EventArgs
+    public partial class IdlingEventArgs : EventArgs
     {
         public void SetRaiseWithoutDelay() { }
     }

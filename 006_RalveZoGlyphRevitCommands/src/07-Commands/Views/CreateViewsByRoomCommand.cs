@@ -3,13 +3,11 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Core.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
-using RalveZo.Glyph.Revit.Commands.Sheets.Helpers;
 using RalveZo.Glyph.Revit.Commands.Views.Helpers;
 using RalveZo.Glyph.Revit.Core.Commands;
 using RalveZo.Revit.Handlers;
@@ -19,6 +17,7 @@ using System.Linq;
 using LinkedRoom = Autodesk.Revit.DB.LinkElementId;
 using Wall = Autodesk.Revit.DB.Wall;
 using View = Autodesk.Revit.DB.View;
+using ViewType = Autodesk.Revit.DB.ViewType;
 using RalveZo.Glyph.Analytics;
 
 namespace RalveZo.Glyph.Revit.Commands.Views

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Model.Commands.Views;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
@@ -9,7 +8,6 @@ using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Revit.Commands.Views.Helpers;
 using RalveZo.Glyph.Revit.Core.Commands;
-using RalveZo.Glyph.Revit.Core.Forms;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Views;
 using System;

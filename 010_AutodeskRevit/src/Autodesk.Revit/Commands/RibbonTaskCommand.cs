@@ -3,14 +3,15 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using RalveZo.Glyph.Core.RibbonManagement;
 using RalveZo.Glyph.Core.State;
+using RalveZo.Glyph.UI.Web2.Pages;
 using RalveZo.Revit.Application;
 using RalveZo.Revit.Application.Ribbon;
 
 namespace RalveZo.Glyph.Core.Commands
 {
     /// <summary>
-    /// A ribbon slot for a task the user added to the ribbon: after the licence check, it marks its slot as
-    /// clicked and shows the Glyph pane, which opens on the slot's task.
+    /// A ribbon slot for a task the user added to the ribbon: it marks its slot as clicked and, after the licence
+    /// check, opens the Glyph page in ribbon mode on the slot's task.
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     public abstract class RibbonTaskCommand : EvolveRevitCommand
@@ -21,12 +22,27 @@ namespace RalveZo.Glyph.Core.Commands
 
         public override Result Execute(UIApplication uiapp)
         {
-            RevitState.RibbonButtonClicked = RevitState.RibbonButtonsTaskWrappers[Slot];
+            RibbonButtonTaskWrapper slot = RevitState.RibbonButtonsTaskWrappers[Slot];
+            RevitState.RibbonButtonClicked = slot;
             if (!RevitState.VerifyUser())
                 return Result.Cancelled;
 
-            uiapp.GetDockablePane(GlyphApplication.GlyphPaneId).Show();
+            ShowTaskPage(slot);
             return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// The Glyph page (WPF) in a window of its own, in ribbon mode on the slot's task.
+        /// </summary>
+        private static void ShowTaskPage(RibbonButtonTaskWrapper slot)
+        {
+            new System.Windows.Window
+            {
+                Title = "Glyph",
+                Width = 420,
+                Height = 800,
+                Content = new GlyphPage(RevitState.GlyphItemList, GlyphApplication.Connector, true, false, slot.TaskGuid.ToString())
+            }.Show();
         }
 
         /// <summary>

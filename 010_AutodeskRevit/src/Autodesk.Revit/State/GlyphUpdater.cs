@@ -24,10 +24,8 @@ namespace RalveZo.Glyph.Core.State
         public void EnableUpdater()
         {
             UpdaterId updaterId = this.GetUpdaterId();
-            if (UpdaterRegistry.IsUpdaterEnabled(updaterId))
-                return;
-
-            UpdaterRegistry.EnableUpdater(updaterId);
+            // Queued like DisableUpdater, so it runs after a disable that is still waiting in the queue.
+            RevitExecutionQueue.Enqueue(() => { if (!UpdaterRegistry.IsUpdaterEnabled(updaterId)) UpdaterRegistry.EnableUpdater(updaterId); });
         }
         public void DisableUpdater()
         {

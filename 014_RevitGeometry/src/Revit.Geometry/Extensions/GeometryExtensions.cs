@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 namespace RalveZo.Revit.Geometry.Extensions
@@ -79,5 +80,36 @@ namespace RalveZo.Revit.Geometry.Extensions
             box.Min = new XYZ(Math.Min(min.X, other.Min.X), Math.Min(min.Y, other.Min.Y), Math.Min(min.Z, other.Min.Z));
             box.Max = new XYZ(Math.Max(max.X, other.Max.X), Math.Max(max.Y, other.Max.Y), Math.Max(max.Z, other.Max.Z));
         }
-    }
+    
+        /// <summary>
+        /// The face's normal at the middle of its parameter range.
+        /// </summary>
+        public static XYZ FaceNormal(this Face face)
+        {
+            return face.ComputeNormal(face.GetFaceCenter());
+        }
+
+        /// <summary>
+        /// The point halfway along the curve.
+        /// </summary>
+        public static XYZ Midpoint(this Curve curve)
+        {
+            return curve.Evaluate(0.5, true);
+        }
+
+        /// <summary>
+        /// The box as a solid: its base rectangle extruded up its height, placed by the box's transform.
+        /// Null for a box without volume.
+        /// </summary>
+        public static Solid ToSolid(this BoundingBoxXYZ box)
+        {
+            if (box == null || box.GetWidth() < Tolerance || box.GetHeight() < Tolerance || box.GetZHeight() < Tolerance)
+                return null;
+
+            XYZ p0 = box.Min, p1 = new XYZ(box.Max.X, box.Min.Y, box.Min.Z), p2 = new XYZ(box.Max.X, box.Max.Y, box.Min.Z), p3 = new XYZ(box.Min.X, box.Max.Y, box.Min.Z);
+            CurveLoop profile = CurveLoop.Create(new List<Curve> { Line.CreateBound(p0, p1), Line.CreateBound(p1, p2), Line.CreateBound(p2, p3), Line.CreateBound(p3, p0) });
+            Solid solid = GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { profile }, XYZ.BasisZ, box.GetZHeight());
+            return box.Transform == null || box.Transform.IsIdentity ? solid : SolidUtils.CreateTransformed(solid, box.Transform);
+        }
+}
 }

@@ -22,6 +22,9 @@ using RalveZo.Revit.Annotations;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Views;
+using RalveZo.Revit;
+using RalveZo.Glyph.Revit.Commands.Tags.Helpers;
+using ViewType = Autodesk.Revit.DB.ViewType;
 
 public static class RevitViewModelBuilder
 {

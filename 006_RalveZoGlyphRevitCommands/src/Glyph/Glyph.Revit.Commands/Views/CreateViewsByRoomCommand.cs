@@ -1,43 +1,25 @@
 using Autodesk.Revit.Attributes;
-using RalveZo.Common.GeometryUtilities.Helpers;
 using RalveZo.Glyph.Core;
 using RalveZo.Glyph.Core.Commands;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Views;
-using RalveZo.Glyph.Model.CommandSettings.Views.ViewSchedule;
 using RalveZo.Glyph.Model.Exceptions;
-using RalveZo.Glyph.Model.Extensions;
-using RalveZo.Glyph.Model.Interfaces;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Model.Notifications;
 using RalveZo.Glyph.Model.Settings;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
-using RalveZo.Glyph.Model.Settings.ViewTemplate;
-using RalveZo.Glyph.Model.Settings.ViewTemplateMapping;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
-using RalveZo.Glyph.Revit.Commands.Helpers;
-using RalveZo.Glyph.Revit.Commands.Rooms.Helpers;
 using RalveZo.Glyph.Revit.Commands.Views.Helpers;
 using RalveZo.Glyph.Revit.Core.Commands;
-using RalveZo.Glyph.Revit.Core.State;
-using RalveZo.Glyph.Revit.Core.Utils;
 using RalveZo.Revit.Geometry;
-using RalveZo.Revit.Rooms;
 using RalveZo.Revit.Views;
 
-using RalveZo.Glyph.Model.Settings.ViewTemplate.IndividualSettings;
-using RalveZo.Glyph.Model.Settings.ViewTemplateMapping.IndividualSettings;
-using SetValueOptions = RalveZo.Glyph.Model.Settings.ViewTemplate.SetValueOptions;
 
 using Autodesk.Revit.DB.Architecture;
-using RalveZo.Glyph.Model.Exceptions.Notifies;
-using RalveZo.Glyph.Revit.Commands.General;
 using RalveZo.Revit;
 
-using DataColumn = RalveZo.Glyph.Model.CommandSettings.Views.ViewSchedule.DataColumn;
 
 namespace RalveZo.Glyph.Revit.Commands.Views;
 

@@ -4,7 +4,6 @@ using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
-using RalveZo.Glyph.Revit.Commands.Helpers;
 using RalveZo.Glyph.Revit.Core.Commands;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Views;
@@ -104,7 +103,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
 
             cs = CurveUtil.CreateRectangleCurveLoopByCornerPoints(minXYZ, maxXYZ);
 
-            ViewSection callout = ViewSection.CreateCallout(doc, parentView.Id, planViewTypeId, minXYZ, maxXYZ);
+            View callout = ViewSection.CreateCallout(doc, parentView.Id, planViewTypeId, minXYZ, maxXYZ);
 
             if (callout is null || cs is null)
             {

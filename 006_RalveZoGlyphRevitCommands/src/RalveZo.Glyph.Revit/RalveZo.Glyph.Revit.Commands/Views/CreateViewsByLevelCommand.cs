@@ -19,18 +19,12 @@ using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Revit.Core.Commands;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
-using RalveZo.Glyph.Revit.Commands.General.SetParameterUnitsByCategory;
-using RalveZo.Glyph.Revit.Commands.Levels.Helpers;
 using RalveZo.Glyph.Revit.Commands.Views.Helpers;
 using RalveZo.Revit;
 using RalveZo.Revit.Elements;
-using RalveZo.Revit.Export;
 using RalveZo.Revit.Geometry;
-using RalveZo.Revit.Offset;
 using RalveZo.Revit.Parameters;
-using RalveZo.Revit.Rooms.RoomTags.TagRooms;
 using RalveZo.Revit.Views;
-using RalveZo.ThirdParty.RevitAdapter;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
 
 namespace RalveZo.Glyph.Revit.Commands.Views;

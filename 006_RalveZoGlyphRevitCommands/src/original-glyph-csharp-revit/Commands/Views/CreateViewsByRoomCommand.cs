@@ -12,26 +12,18 @@ using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Model.Extensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
 using RalveZo.Glyph.Revit.Core.Commands;
-using RalveZo.Glyph.Revit.Commands.Dimensions.Events;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
-using RalveZo.Glyph.Revit.Commands.Rooms.Helpers;
-using RalveZo.Glyph.Revit.Commands.Views.Events;
 using RalveZo.Glyph.Revit.Commands.Views.Helpers;
-using RalveZo.Glyph.Revit.Core.Views.Menu;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Extensions;
-using RalveZo.Revit.Rooms;
-using RalveZo.Glyph.Revit.Core.RevitObjects;
-using RalveZo.Common.Helpers;
+using RalveZo.Revit;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
-using RalveZo.Glyph.Revit.Core.Extensions;
-using RalveZo.Glyph.Revit.Core.Helpers;
 using RalveZo.Revit.Views;
+using ViewType = Autodesk.Revit.DB.ViewType;
 
 namespace RalveZo.Glyph.Revit.Commands.Views
 {

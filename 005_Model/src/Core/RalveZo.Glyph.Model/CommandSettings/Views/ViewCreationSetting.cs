@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace RalveZo.Glyph.Model.CommandSettings.Views
 {
     [JsonObject]
-    public class ViewCreationSetting
+    public class ViewCreationSetting : ElementGenericSetting
     {
         public Enums.ViewType ViewType { get; set; }
         public string ViewFamilyTypeId { get; set; }
@@ -13,7 +13,6 @@ namespace RalveZo.Glyph.Model.CommandSettings.Views
         public Enums.ViewCreationMode CreationModeSelected { get; set; }
         public string ParentViewIdSelected { get; set; }
 
-        public Settings.NamingScheme.NamingScheme ViewNaming { get; set; }
         public string ViewTemplate { get; set; }
         public double ViewCropOffset { get; set; } = -1;
         public double ViewCropOffsetNorth { get; set; } = 0;
@@ -26,7 +25,6 @@ namespace RalveZo.Glyph.Model.CommandSettings.Views
 
         public string RevitScheduleTemplateSelectedUniqueId { get; set; }
         public string RevitScheduleTemplateSelectedName { get; set; }
-        public Models.GlyphFilterSet ParameterSetter { get; set; }
         public System.Collections.Generic.List<RoomScheduleFilter> RoomScheduleFilters { get; set; }
         public bool IsOrientationEnabled { get; set; }
         public ViewOrientationEnum SelectedViewOrientation { get; set; }

@@ -17,11 +17,11 @@ using RalveZo.Revit;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
-using RalveZo.Revit.Rooms;
 using RalveZo.Revit.Views;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
+using StorageType = Autodesk.Revit.DB.StorageType;
 
 namespace RalveZo.Glyph.Revit.Commands.Views
 {
@@ -1004,7 +1004,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                     }
                     else
                     {
-                        duplicatedView.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).Set(2);
+                        duplicatedView.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).Set(2.0);
                     }
                 }
                 

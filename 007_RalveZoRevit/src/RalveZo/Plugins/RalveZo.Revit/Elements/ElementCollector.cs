@@ -31,14 +31,14 @@ namespace RalveZo.Revit.Elements
             return coll.WherePasses(filter).ToElements().OfType<Level>().ToList();
         }
 
-        public static IList<Level> CollectLevels(Document doc)
+        public static IList<Level> CollectLevels(this Document doc)
         {
             FilteredElementCollector coll = new FilteredElementCollector(doc);
             ElementCategoryFilter filter = new ElementCategoryFilter(BuiltInCategory.OST_Levels);
             return coll.WherePasses(filter).ToElements().OfType<Level>().ToList();
         }
 
-        public static IList<View> CollectAllViewsInDocument(Document doc)
+        public static IList<View> CollectAllViewsInDocument(this Document doc)
         {
             FilteredElementCollector coll = new FilteredElementCollector(doc);
             ElementCategoryFilter filter = new ElementCategoryFilter(BuiltInCategory.OST_Views);

@@ -11,5 +11,10 @@ namespace RalveZo.Revit.Elements
         {
             return (int)id.Value;
         }
+
+        public static int GetElementIdInteger(this ScheduleFieldId id)
+        {
+            return id.IntegerValue;
+        }
     }
 }

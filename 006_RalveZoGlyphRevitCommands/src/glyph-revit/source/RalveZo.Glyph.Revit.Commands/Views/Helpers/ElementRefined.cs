@@ -9,7 +9,6 @@ using RalveZo.Revit.Elements;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
 using ThirdParty.Revit;
-using static RalveZo.Common.Constants.Format;
 using Line = Autodesk.Revit.DB.Line;
 
 namespace RalveZo.Glyph.Revit.Commands.Views.Helpers

@@ -11,9 +11,8 @@ using Autodesk.Revit.UI.Selection;
 
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Elements;
-using RalveZo.Revit.Spaces;
 using RalveZo.Revit.Views;
-using RalveZo.Revit.Collections;
+using RalveZo.Revit;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 
@@ -32,7 +31,7 @@ public static class ViewCropUtil
         return AdjustElevationCropBoundaryToElevations(elevation, bottomElevation, topElevation, viewCropOffset);
     }
 
-    public static ViewSection AdjustElevationCropBoundaryToTopOfWall(ViewSection elevation, ModelElement modelElement, Level roomLevel, (double top, double right, double bottom, double left) viewCropOffset = default)
+    public static ViewSection AdjustElevationCropBoundaryToTopOfWall(this ViewSection elevation, ModelElement modelElement, Level roomLevel, (double top, double right, double bottom, double left) viewCropOffset = default)
     {
         Document doc = elevation.Document;
         Wall wall = null;
@@ -156,7 +155,7 @@ public static class ViewCropUtil
             return AdjustElevationCropBoundaryToRoomHeight(elevation, modelElement, roomLevel, viewCropOffset);
     }
 
-    public static ViewSection AdjustElevationCropBoundaryToRoomHeight(ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
+    public static ViewSection AdjustElevationCropBoundaryToRoomHeight(this ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
     {
         var room = modelElement.Element as Room;
         if (room == null)
@@ -168,7 +167,7 @@ public static class ViewCropUtil
     }
 
 
-    public static ViewSection AdjustElevationCropBoundaryToFloorRoofAbove(ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
+    public static ViewSection AdjustElevationCropBoundaryToFloorRoofAbove(this ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
     {
         var room = modelElement.Element as Room;
         XYZ originPt = ((room.Location as LocationPoint).Point);
@@ -210,7 +209,7 @@ public static class ViewCropUtil
         return AdjustElevationCropBoundaryToElevations(elevation, originPt.Z, dH, viewCropOffset);
     }
 
-    public static ViewSection AdjustElevationCropBoundaryToBottomOfCeilingOrFloorAbove(ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
+    public static ViewSection AdjustElevationCropBoundaryToBottomOfCeilingOrFloorAbove(this ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
     {
         var room = modelElement.Element as Room;
         XYZ originPt = ((room.Location as LocationPoint).Point);
@@ -249,7 +248,7 @@ public static class ViewCropUtil
         }
     }
 
-    public static ViewSection AdjustElevationCropBoundaryToTopOfCeilingOrFloorAbove(ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
+    public static ViewSection AdjustElevationCropBoundaryToTopOfCeilingOrFloorAbove(this ViewSection elevation, ModelElement modelElement, Level level, (double top, double right, double bottom, double left) viewCropOffset = default)
     {
         var room = modelElement.Element as Room;
         XYZ originPt = ((room.Location as LocationPoint).Point);
@@ -315,7 +314,7 @@ public static class ViewCropUtil
         }
     }
 
-    public static double GetFloorOrCeilingRoomElevations(View view, XYZ originPt)
+    public static double GetFloorOrCeilingRoomElevations(this View view, XYZ originPt)
     {
         Document doc = view.Document;
         var dH = 0.0;
