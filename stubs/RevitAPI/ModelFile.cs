@@ -26,7 +26,7 @@
 // it ("Floor Plan", "Ceiling Plan", "Elevation", "3D View", ...) unless "familyName" says otherwise; elevation types
 // say how many elevations their markers hold ("markerViews": 4, or 1 for single-elevation markers).
 // Views: "viewType" is a ViewType name; plans take a "level"; a view may name a "template". Rooms, walls, floors,
-// ceilings, roofs, levels, views, templates and view family types may carry their own "parameters":
+// ceilings, roofs, levels, views, templates, view family types, scope boxes and schedules may carry their own "parameters":
 // { "Comments": "text", "Fire Rating": 2 }, and a "uniqueId" that the element keeps (task files name elements by it). A room's
 // location is its boundary's centre, at its base; its height is the room's height above its base.
 using System.IO;
@@ -207,6 +207,7 @@ namespace Autodesk.Revit.DB
                 BuiltInCategory category = ParseEnum(s["category"], BuiltInCategory.INVALID);
                 schedule.definition.CategoryId = category == BuiltInCategory.INVALID ? ElementId.InvalidElementId : new ElementId(category);
                 schedule.SetNameInternal((string)s["name"]);
+                ReadParameters(schedule, s);
                 int fieldNumber = 0;
                 foreach (JToken field in Items((JObject)s, "fields"))
                     schedule.definition.fields.Add(new ScheduleField(new ScheduleFieldId(fieldNumber++), (string)field, ElementId.InvalidElementId));

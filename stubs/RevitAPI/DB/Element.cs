@@ -360,7 +360,7 @@ namespace Autodesk.Revit.DB
             switch (parameter)
             {
                 case BuiltInParameter.ELEM_TYPE_PARAM:
-                    return typeId == ElementId.InvalidElementId ? null : Bind("Type", StorageType.ElementId, () => typeId, v => typeId = (ElementId)v);
+                    return Bind("Type", StorageType.ElementId, () => typeId, v => typeId = (ElementId)v);
                 case BuiltInParameter.ALL_MODEL_MARK:
                     return Bind("Mark", StorageType.String, () => parameterValues.TryGetValue("Mark", out object v) ? v : null, v => parameterValues["Mark"] = v);
                 case BuiltInParameter.ALL_MODEL_TYPE_NAME:

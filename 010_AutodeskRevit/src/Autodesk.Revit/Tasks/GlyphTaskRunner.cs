@@ -5,7 +5,6 @@ using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Commands;
 using RalveZo.Glyph.Model.CommandSettings.Views;
-using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
@@ -14,6 +13,7 @@ using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.Revit.Commands.Views;
+using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.ViewModel.StatusReport;
 
 namespace RalveZo.Glyph.Core.Tasks
@@ -75,7 +75,7 @@ namespace RalveZo.Glyph.Core.Tasks
                 foreach (ElementSelectionList list in task.ElementSelectionLists.Where(l => l.ElementSelectionOptionSelected != ElementSelectionOption.ElementsPreviousTask))
                     outputs.Add((list.CategoryId, units));
 
-                int madeCategory = ActionObjectCategory(task.ActionObject);
+                int madeCategory = GlyphBundleViewModel.ActionObjectToCategoryIdConverter(task.ActionObject);
                 if (madeCategory != -1)
                     outputs.Add((madeCategory, units.Select(u => new GlyphElementUnit { InputUniqueIds = u.OutputUniqueIds.ToList() }).ToList()));
             }
@@ -135,22 +135,6 @@ namespace RalveZo.Glyph.Core.Tasks
 
             PostTaskEvent(task, AnalyticsEventStatus.Failed);
             return new List<GlyphElementUnit>();
-        }
-
-        /// <summary>
-        /// The category of the elements a task makes (views, sheets), or -1.
-        /// </summary>
-        private static int ActionObjectCategory(TaskObject actionObject)
-        {
-            switch (actionObject)
-            {
-                case TaskObject.View:
-                    return EnumToIntConverter.ViewCategoryEnum;
-                case TaskObject.Sheet:
-                    return EnumToIntConverter.SheetCategoryEnum;
-                default:
-                    return -1;
-            }
         }
 
         private static void PostTaskEvent(GlyphTask task, AnalyticsEventStatus status)

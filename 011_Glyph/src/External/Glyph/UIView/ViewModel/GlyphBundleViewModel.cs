@@ -349,7 +349,7 @@ namespace RalveZo.Glyph.UI.ViewModel
             MessageBundleRunExecution = SetTaskRunToolTip();
         }
 
-        private static int ActionObjectToCategoryIdConverter(TaskObject actionObject)
+        internal static int ActionObjectToCategoryIdConverter(TaskObject actionObject)
         {
             if (actionObject == TaskObject.Elevation)
             {
