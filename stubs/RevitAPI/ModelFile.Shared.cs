@@ -9,7 +9,7 @@
 //   "sheets": [ { "number": "A101", "name": "Cover", "titleBlock": "E1 30x42" } ]
 // }
 // Family types ("familyTypes") are family symbols of any category (doors, windows, title blocks, tags, furniture, ...),
-// grouped in one family per "family" name. A hosted instance lies on its host wall at the point nearest "at", facing the
+// grouped in one family per "family" name (with no category, as in Revit: its FamilyCategory names it). A hosted instance lies on its host wall at the point nearest "at", facing the
 // wall's exterior side, at the host's level (or "level"); an unhosted one lies at "at". An assembly's members are named
 // by uniqueId or name; its type is named after the assembly. A sheet's title block is a family type of OST_TitleBlocks.
 // All of them may carry "parameters" and a "uniqueId" as elsewhere.
@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
                 string familyName = (string)t["family"] ?? (string)t["name"];
                 if (!families.TryGetValue(familyName, out Family family))
                 {
-                    family = doc.Add(new Family(), category);
+                    family = doc.Add(new Family());
                     family.SetNameInternal(familyName);
                     families[familyName] = family;
                 }

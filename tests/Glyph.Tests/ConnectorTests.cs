@@ -112,6 +112,13 @@ namespace Glyph.Tests
             };
 
             Assert.Equal(new[] { Levels(doc)[1].UniqueId }, GlyphApplication.Connector.GetFilteredElements(list));
+
+            // Doors: the instances, not their family; the page's door parameters are the instances' (Level), not the family's.
+            doc = revit.Session.UIApplication.OpenAndActivateDocument(ViewsTests.Sample("state-rooms.json")).Document;
+            Element door = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Single(e => e.Category.Id.Value == (long)BuiltInCategory.OST_Doors);
+            Assert.Equal(new[] { door.UniqueId }, GlyphApplication.Connector.GetFilteredElements(new ElementSelectionList { CategoryId = (int)BuiltInCategory.OST_Doors }));
+            Assert.Contains(RalveZo.Glyph.UI.ViewModel.State.RevitStateViewModel.Instance.CategoryAndParameters
+                .Single(c => c.categoryInt == (int)BuiltInCategory.OST_Doors).Parameters, p => p.ParameterName == "Level");
         }
 
         [Fact]

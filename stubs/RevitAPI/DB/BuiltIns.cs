@@ -141,9 +141,10 @@ namespace Autodesk.Revit.DB
         WALL_TOP_OFFSET = -1100048,
         WALL_USER_HEIGHT_PARAM = -1100049,
         // Ids the project's code names by number (RevitViewModelBuilder): the view type's name, and the view type's
-        // number, which views have and view templates don't.
+        // number, which views have and view templates don't; the view family's name in the plural ("Legends").
         VIEW_TYPE = -1012106,
         VIEW_TYPE_ID = -1005091,
+        VIEW_FAMILY_SCHEDULES = -1012109,
         // Added for the view commands: the crop region on/off parameter of views.
         VIEWER_CROP_REGION = -1100050,
     }

@@ -253,6 +253,7 @@ namespace Autodesk.Revit.DB
                 case BuiltInParameter.VIEW_DESCRIPTION: return Bind("Title on Sheet", StorageType.String, () => description, v => description = (string)v);
                 case BuiltInParameter.VIEW_PHASE: return Bind("Phase", StorageType.ElementId, () => phaseId, v => phaseId = (ElementId)v);
                 case BuiltInParameter.VIEW_FAMILY: return Bind("Family", StorageType.String, () => (Document.GetElement(typeId) as ViewFamilyType)?.FamilyName);
+                case BuiltInParameter.VIEW_FAMILY_SCHEDULES: return Document.GetElement(typeId) is ViewFamilyType family ? Bind("Family", StorageType.String, () => family.FamilyName + "s") : null;
                 case BuiltInParameter.VIEW_TYPE: return Bind("View Type", StorageType.String, () => System.Text.RegularExpressions.Regex.Replace(viewType.ToString(), "(?<=[a-z])(?=[A-Z])", " "));
                 case BuiltInParameter.VIEW_TYPE_ID: return isTemplate ? null : Bind("View Type Id", StorageType.Integer, () => (int)viewType);
             }

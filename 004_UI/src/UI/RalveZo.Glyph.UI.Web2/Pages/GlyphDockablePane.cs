@@ -1,4 +1,5 @@
 using System;
+using Autodesk.Revit.UI;
 using RalveZo.Glyph.Core;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Task;
@@ -17,6 +18,13 @@ namespace RalveZo.Glyph.UI.Web2.Pages
         }
 
         public override Guid PageGuid => GlyphApplication.GlyphPaneId.Guid;
+
+        /// <summary>Registered hidden: only OpenGlyphCommand, after the licence check, shows the pane.</summary>
+        public override void SetupDockablePane(DockablePaneProviderData data)
+        {
+            base.SetupDockablePane(data);
+            data.VisibleByDefault = false;
+        }
 
         public override void Dispose()
         {
