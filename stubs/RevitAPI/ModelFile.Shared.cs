@@ -9,9 +9,10 @@
 //   "sheets": [ { "number": "A101", "name": "Cover", "titleBlock": "E1 30x42" } ]
 // }
 // Family types ("familyTypes") are family symbols of any category (doors, windows, title blocks, tags, furniture, ...),
-// grouped in one family per "family" name (with no category, as in Revit: its FamilyCategory names it). A hosted instance lies on its host wall at the point nearest "at", facing the
-// wall's exterior side, at the host's level (or "level"); an unhosted one lies at "at". An assembly's members are named
-// by uniqueId or name; its type is named after the assembly. A sheet's title block is a family type of OST_TitleBlocks.
+// grouped in one family per "family" name (with no category, as in Revit: its FamilyCategory names it). A hosted
+// instance lies on its host wall at the point nearest "at", facing the wall's exterior side, at the host's level (or
+// "level"); an unhosted one lies at "at". An assembly's members are named by uniqueId or name; its type is named after
+// the assembly. A sheet's title block is a family type of OST_TitleBlocks.
 // All of them may carry "parameters" and a "uniqueId" as elsewhere.
 using System.IO;
 using Newtonsoft.Json.Linq;
