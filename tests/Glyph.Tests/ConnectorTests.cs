@@ -67,6 +67,36 @@ namespace Glyph.Tests
         }
 
         [Fact]
+        public void DependentPlansOfSeveralLevelsAreEachOnTheirOwnLevel()
+        {
+            Document doc = revit.Open(RevitFixture.TwoLevels).Document;
+            List<Level> levels = Levels(doc);
+            GlyphTask task = LevelViewsTask(doc, "Dependent plans", true, false, levels.ToArray());
+            ViewCreationSetting plan = ((ViewCreationSettings)task.Settings).AllViewCreationSettings.First(s => s.ViewType == GlyphViewType.Plan);
+            plan.CreationModeSelected = ViewCreationMode.Duplicate;
+            plan.ParentViewIdSelected = Plans(doc, ViewType.FloorPlan).Single().UniqueId;
+            HashSet<ElementId> before = new HashSet<ElementId>(new FilteredElementCollector(doc).ToElementIds());
+
+            GlyphApplication.Connector.RunTask(task);
+            revit.Session.ProcessIdle();
+
+            List<ViewPlan> named = Plans(doc, ViewType.FloorPlan).Where(v => !before.Contains(v.Id) && v.Name.StartsWith("Level ") && v.Name != "Level 2").ToList();
+            Assert.Equal(levels.Select(l => l.Id), named.OrderBy(v => v.Name).Select(v => v.GenLevel.Id));
+        }
+
+        [Fact]
+        public void AJobThatEndsBeforeItsCallerWaitsStillHandsBackItsResult()
+        {
+            Guid id = Guid.NewGuid();
+            RalveZo.Revit.CommandQueue.JobNotifier.NotifyReturn(id, 7);
+
+            Task<int> wait = Task.Run(() => RalveZo.Revit.CommandQueue.JobNotifier.WaitOnReturn<int>(id));
+
+            Assert.True(wait.Wait(TimeSpan.FromSeconds(5)), "The caller still waits on a job that has ended.");
+            Assert.Equal(7, wait.Result);
+        }
+
+        [Fact]
         public void RunBundleGivesTheSecondTaskTheLevelsOfTheFirst()
         {
             Document doc = revit.Open(RevitFixture.TwoLevels).Document;

@@ -45,6 +45,8 @@ namespace RalveZo.Revit.CommandQueue
                 }
                 else
                 {
+                    // The job ended before its caller waits: keep the result, without a semaphore, for WaitOnReturn
+                    BlockWaits.Add(id, new List<Tuple<Semaphore, object, Exception>>() { new Tuple<Semaphore, object, Exception>(null, retVal, null) });
                     return;
                 }
             }
@@ -72,6 +74,8 @@ namespace RalveZo.Revit.CommandQueue
                 }
                 else
                 {
+                    // The job ended before its caller waits: keep the exception, without a semaphore, for WaitOnReturn
+                    BlockWaits.Add(id, new List<Tuple<Semaphore, object, Exception>>() { new Tuple<Semaphore, object, Exception>(null, null, excep) });
                     return;
                 }
             }
@@ -100,6 +104,14 @@ namespace RalveZo.Revit.CommandQueue
             {
                 if (BlockWaits.TryGetValue(id, out var waits))
                 {
+                    // A result kept for a job that ended before this wait: take it and return at once
+                    var ended = waits.FirstOrDefault(x => x.Item1 == null);
+                    if (ended != null)
+                    {
+                        waits.Remove(ended);
+                        retVal = new Tuple<Semaphore, object, Exception>(retVal.Item1, ended.Item2, ended.Item3);
+                        retVal.Item1.Release();
+                    }
                     waits.Add(retVal);
                     BlockWaits[id] = waits;
                 }
@@ -112,7 +124,10 @@ namespace RalveZo.Revit.CommandQueue
 
             retVal.Item1.WaitOne();
 
-            retVal = BlockWaits[id].Single(x => x.Item1 == retVal.Item1);
+            lock (BlockWaits)
+            {
+                retVal = BlockWaits[id].Single(x => x.Item1 == retVal.Item1);
+            }
             retVal.Item1.Dispose();
 
             lock (BlockWaits)

@@ -728,6 +728,13 @@ public class CreateViewsByLevelCommand : GlyphExternalCommand
                 }
                 else
                 {
+                    // A dependent stays on its parent's level: on another level, the parent is a plan of the same type there
+                    if (!parentView.GenLevel.Id.Equals(level.Id))
+                    {
+                        parentView = new FilteredElementCollector(doc).OfClass(typeof(ViewPlan)).Cast<ViewPlan>()
+                            .FirstOrDefault(x => !x.IsTemplate && x.ViewType == parentView.ViewType && x.GenLevel != null && x.GenLevel.Id.Equals(level.Id) && x.CanViewBeDuplicated(ViewDuplicateOption.AsDependent))
+                            ?? ViewPlan.Create(doc, viewFamilyType.Id, level.Id);
+                    }
                     newView = doc.GetElement(parentView.Duplicate(ViewDuplicateOption.AsDependent)) as ViewPlan;
                     if (newView != null)
                     {
