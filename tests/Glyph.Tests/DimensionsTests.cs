@@ -165,6 +165,18 @@ namespace Glyph.Tests
         }
 
         [Fact]
+        public void ReuseLeavesAPinnedDimensionAsItIs()
+        {
+            Document doc = OpenHouse();
+            Element existing = doc.GetElement("dimension-existing");
+            existing.Pinned = true;
+            Run(Task("dimensions-reuse.task.json"));
+
+            Assert.Same(existing, doc.GetElement("dimension-existing"));
+            Assert.Equal(new[] { "wall-west", "wall-partition-1" }, Referenced(doc, (Dimension)existing));
+        }
+
+        [Fact]
         public void ByLineDimensionsTheWallsTheDrawnLineCrosses()
         {
             Document doc = OpenHouse();
@@ -207,12 +219,16 @@ namespace Glyph.Tests
         [Fact]
         public void MissingDimensionStyleIsLoggedAndNothingIsMade()
         {
-            Document doc = OpenHouse();
-            Run(Task("dimensions-missing-style.task.json"));
+            // A style id of no element, and one of an element that is not a dimension style (a grid).
+            foreach (string style in new[] { "dim-missing", "grid-a" })
+            {
+                Document doc = OpenHouse();
+                Run(Task("dimensions-missing-style.task.json", s => s.DimStyleTypeId = style));
 
-            Assert.Single(Dimensions(doc, "Level 1"));
-            TaskLog log = GlyphLogger.TaskLogs.Last(l => l.Key.Item1 == "Dimension grids with a missing style").Value.Single();
-            Assert.Equal("A Dimension Style with ID dim-missing could not be found in the Document.", log.Notes);
+                Assert.Single(Dimensions(doc, "Level 1"));
+                TaskLog log = GlyphLogger.TaskLogs.Last(l => l.Key.Item1 == "Dimension grids with a missing style").Value.Single();
+                Assert.Equal($"A Dimension Style with ID {style} could not be found in the Document.", log.Notes);
+            }
         }
 
         [Fact]

@@ -63,6 +63,19 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
 					{
 						return (compatibleDimension, false, true);
 					}
+					else if (compatibleDimension.Pinned)
+					{
+						//Log that the pinned dimension could not be modified
+						GlyphLogger.Log(new TaskLog
+						{
+							ElementId = view?.Id?.ToString() ?? "Unknown",
+							ElementName = view?.Title ?? "Unknown View",
+							ElementAction = ElementAction.Dimension,
+							Status = Status.Error,
+							Notes = "Glyph tried to modify an existing dimension, but it was pinned."
+						});
+						return (compatibleDimension, false, true);
+					}
 					else
 					{
 						//Try to modify the existing dimension to accommodate new elements
@@ -239,13 +252,16 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
 										HashSet<string> elementWithRefSet = new();
 										foreach (Reference reference in newCaseworkRef)
 										{
-											int referenceNumber = ExtractReferenceNumberFromStableRepresentation(reference.ConvertToStableRepresentation(view.Document));
+											string stableRepresentation = reference.ConvertToStableRepresentation(view.Document);
+											int referenceNumber = ExtractReferenceNumberFromStableRepresentation(stableRepresentation);
 											if (referenceNumber != -1)
 											{
-												elementWithRefSet.Add($"{dimElement.ModelElement.Element.Id.GetElementIdInteger()}:{referenceNumber}");
+												//Each reference is credited to its own casework element
+												elementWithRefSet.Add($"{ExtractElementIdFromStableRepresentation(reference, stableRepresentation)}:{referenceNumber}");
 											}
 										}
-										return elementWithRefSet;
+										elementIds.UnionWith(elementWithRefSet);
+										break;
 									}
 								case FamilyInstance familyInstance:
 									{
@@ -1022,10 +1038,10 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
 
 				if (elementPositions.Count < 2) return existingLine;
 
-				// Find the perpendicular direction to dimension direction
-				XYZ perpDirection = dimDirection.CrossProduct(XYZ.BasisZ).Normalize();
+				// Find the line's offset off the dimension direction (in plan, section or elevation, and for vertical lines)
+				XYZ lineOffset = existingLine.GetEndPoint(0) - existingLine.GetEndPoint(0).DotProduct(dimDirection) * dimDirection;
 
-				// Project all positions onto perpendicular direction
+				// Project all positions onto the dimension direction
 				double minAlongDimension = double.MaxValue;
 				double maxAlongDimension = double.MinValue;
 
@@ -1040,10 +1056,8 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
 				double offset = 2.0; // 2 feet offset
 
 				//Calculate optimal line endpoints
-				XYZ startPoint = dimDirection * (minAlongDimension - offset) +
-								existingLine.GetEndPoint(0).DotProduct(perpDirection) * perpDirection;
-				XYZ endPoint = dimDirection * (maxAlongDimension + offset) +
-							  existingLine.GetEndPoint(0).DotProduct(perpDirection) * perpDirection;
+				XYZ startPoint = dimDirection * (minAlongDimension - offset) + lineOffset;
+				XYZ endPoint = dimDirection * (maxAlongDimension + offset) + lineOffset;
 
 				return Line.CreateBound(startPoint, endPoint);
 			}

@@ -126,7 +126,7 @@ public class DimensionSettingsProcessor
             if (setting is DimensionCategorySetting categorySetting)
             {
                 var dimTypeElement = doc.GetElement(categorySetting.DimStyleTypeId);
-                if (dimTypeElement == null)
+                if (dimTypeElement is not DimensionType)
                 {
                     var styleLog = new TaskLog
                     {
@@ -142,7 +142,7 @@ public class DimensionSettingsProcessor
                 foreach (var categorySettingInGroup in groupCategorySetting.DimensionCategorySettingsInsideGroup)
                 {
                     var dimTypeElement = doc.GetElement(categorySettingInGroup.DimStyleTypeId);
-                    if (dimTypeElement == null)
+                    if (dimTypeElement is not DimensionType)
                     {
                         var styleLog = new TaskLog
                         {
