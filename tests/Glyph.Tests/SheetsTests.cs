@@ -82,6 +82,31 @@ namespace Glyph.Tests
         }
 
         [Fact]
+        public void ElementsOfThreeCategoriesMakeASheetForEachCombinationOfThem()
+        {
+            Document doc = revit.Open(Model).Document;
+            GlyphTask task = Premade(ItemAction.Create, TaskObject.Room);
+            Settings(task, "C101", new ParameterNamingUnit(-1006901, "Number"));
+            task.ElementSelectionLists.Add(new ElementSelectionList { CategoryId = EnumToIntConverter.WallsCategoryEnum, SelectedFilteredElements = { "wall" } });
+            task.ElementSelectionLists.Add(new ElementSelectionList { CategoryId = EnumToIntConverter.RoomCategoryEnum, SelectedFilteredElements = { "room-101", "room-102" } });
+            task.ElementSelectionLists.Add(new ElementSelectionList { CategoryId = EnumToIntConverter.LevelCategoryEnum, SelectedFilteredElements = { new FilteredElementCollector(doc).OfClass(typeof(Level)).First().UniqueId } });
+
+            List<ViewSheet> sheets = RunAndCollectNewSheets(doc, task);
+
+            Assert.Equal(new[] { "101", "102" }, sheets.Select(s => s.Name));
+        }
+
+        [Fact]
+        public void ASheetNameFromIdsNotInTheModelFailsOnItsParameter()
+        {
+            Document doc = revit.Open(Model).Document;
+            NamingScheme naming = new NamingScheme(EnumToIntConverter.SheetCategoryEnum);
+            naming.UpdateNamingScheme(new INamingUnit[] { new ParameterNamingUnit(-1006901, "Number") });
+
+            Assert.Throws<RalveZo.Glyph.Model.Exceptions.GlyphException>(() => RalveZo.Glyph.Revit.Commands.CommandHelpers.GetElementSheetName(doc, naming, new[] { "no-such-element" }));
+        }
+
+        [Fact]
         public void AGenericTaskMakesTheGivenNumberOfSheets()
         {
             Document doc = revit.Open(Model).Document;

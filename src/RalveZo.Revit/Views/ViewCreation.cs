@@ -195,6 +195,8 @@ namespace RalveZo.Revit.Views
                     boundaryLoop = CurveUtil.CreateRectangleCurveLoopByCornerPoints(min, max);
 
                 }
+                // A room without a boundary (not placed or not enclosed) gives no callout
+                if (boundaryLoop == null) return null;
                 var roomPlanCallout = ViewSection.CreateCallout(doc, parentview.Id, planViewTypeId, min, max);
                 var angle = System.Math.Round(ViewUtil.FindAngleToRotate(boundaryLoop), 4);
                 if (angle != RalveZo.Common.Math.Math.Angle2Rads(90) && angle != 0) ViewUtil.RotateView(roomPlanCallout, angle);

@@ -144,9 +144,9 @@ namespace RalveZo.Revit.Views
 
         /// <summary>
         /// Sets the value of the schedule's filter at the index to the text, read as the filter's kind of value
-        /// (a number for numeric filters, an element id or element name for element filters).
+        /// (a number for numeric filters, an element id or the name of an element in the document for element filters).
         /// </summary>
-        public static void SetScheduleFilterValue(this ScheduleDefinition definition, int filterIndex, ScheduleFilter filter, string value)
+        public static void SetScheduleFilterValue(this ScheduleDefinition definition, Document doc, int filterIndex, ScheduleFilter filter, string value)
         {
             value ??= "";
             if (filter.IsDoubleValue)
@@ -154,7 +154,8 @@ namespace RalveZo.Revit.Views
             else if (filter.IsIntegerValue)
                 filter.SetValue(int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture));
             else if (filter.IsElementIdValue)
-                filter.SetValue(long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out long id) ? new ElementId(id) : ElementId.InvalidElementId);
+                filter.SetValue(long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out long id) ? new ElementId(id)
+                    : new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault(e => e.Name == value)?.Id ?? ElementId.InvalidElementId);
             else
                 filter.SetValue(value);
 

@@ -516,7 +516,7 @@ public static class CommandHelpers
     #region private
     private static Parameter? GetParameterFromNamingUnit(ParameterNamingUnit parameterNamingUnit, params Element[] elements)
     {
-        var doc = elements[0].Document;
+        var doc = elements.FirstOrDefault()?.Document;
         var q = new Queue<Element>(elements);
         Parameter? param = null;
         while (param == null && q.Count > 0)

@@ -297,6 +297,9 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
             IList<SheetCreationSettings> output = new List<SheetCreationSettings>();
 
             string[][] finalIdLists = MakeElementIdLists(elementIds.First(), elementIds.Last());
+            // Each category between the first and the last joins every list, in its place before the last one's id
+            foreach (string[] middleIds in elementIds.Skip(1).Take(elementIds.Length - 2))
+                finalIdLists = finalIdLists.SelectMany(idList => middleIds.Select(id => idList.Take(idList.Length - 1).Append(id).Append(idList.Last()).ToArray())).ToArray();
 
             foreach (string[] elementIdList in finalIdLists)
             {

@@ -133,12 +133,12 @@ public partial class CreateViewsByRoomCommand : GlyphExternalCommand
                     var valueString = param.AsValueString() != string.Empty && param.AsValueString() != null
                         ? param.AsValueString()
                         : param.AsString();
-                    scheduleDefinition.SetScheduleFilterValue(fieldIndex, filter, valueString);
+                    scheduleDefinition.SetScheduleFilterValue(newSchedule.Document, fieldIndex, filter, valueString);
                 }
 
                 else
                 {
-                    scheduleDefinition.SetScheduleFilterValue(fieldIndex, filter, scheduleFilter.Value);
+                    scheduleDefinition.SetScheduleFilterValue(newSchedule.Document, fieldIndex, filter, scheduleFilter.Value);
                 }
             }
             catch (Exception e)

@@ -61,7 +61,7 @@ public static class NamingSchemeExtensions
 
     private static Parameter? GetParameterFromNamingUnit(ParameterNamingUnit parameterNamingUnit, params Element[] elements)
     {
-        Document doc = elements[0].Document;
+        Document? doc = elements.FirstOrDefault()?.Document;
 
         var queue = new Queue<Element>(elements);
 
