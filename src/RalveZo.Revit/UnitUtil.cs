@@ -103,7 +103,8 @@ namespace RalveZo.Revit
 
             }
 
-            return 1;
+            // Not a length: no value, so callers can tell it from one
+            return double.NaN;
         }
 
         [Obsolete("If using Revit 2022 or later, do not use, as units are formatted differently")]

@@ -57,8 +57,8 @@ namespace RalveZo.Revit.Extensions {
 
                                 bool success = false;
                                 foreach (FailureResolutionType failResolution in resolutionTypes) {
-                                    failureMessageAccessor.SetCurrentResolutionType(failResolution);
                                     try {
+                                        failureMessageAccessor.SetCurrentResolutionType(failResolution);
                                         failuresAccessor.ResolveFailure(failureMessageAccessor);
                                         success = true;
                                     } catch {

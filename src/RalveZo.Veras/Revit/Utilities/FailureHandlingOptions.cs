@@ -65,9 +65,9 @@ namespace RalveZo.Veras.Revit.Utilities
                                     var isSet = false;
                                     foreach (FailureResolutionType frt in frts)
                                     {
-                                        fma.SetCurrentResolutionType(frt);
                                         try
                                         {
+                                            fma.SetCurrentResolutionType(frt);
                                             failuresAccessor.ResolveFailure(fma);
                                             isSet = true;
                                         }

@@ -548,6 +548,9 @@ namespace RalveZo.Veras.UI2.UI
                     imageResponse.prompt = "defaultFilename";
                 }
 
+                // The prompt names the file: it keeps no path separator or other character a file name can't hold
+                imageResponse.prompt = string.Join("-", imageResponse.prompt.Split(System.IO.Path.GetInvalidFileNameChars()));
+
                 string saveRenderPath = $"{imageResponse.dirName}\\{DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")} - {imageResponse.prompt}.jpg";
 
                 ImageHelpers.SaveImage2Jpg(ImageHelpers.DecodeImage(imageResponse.imgString), saveRenderPath);
